@@ -1,0 +1,15 @@
+namespace PrisaDex.Errors
+{
+    using System;
+
+    /// <summary>
+    /// One detector per hardware channel; controlled loop keys are not added.
+    /// </summary>
+    public class UnexpectedHeaterOffDetectors : DictionaryOf<IUnexpectedHeaterOffDetector>, IUnexpectedHeaterOffDetectors
+    {
+        public UnexpectedHeaterOffDetectors(ITemperatureControllerConfiguration temperatureControllerConfiguration, Func<UnexpectedHeaterOffDetector> factory)
+            : base(temperatureControllerConfiguration, factory, useHardwareChannelsOnly: true, addControlledLoopsToKeys: false)
+        {
+        }
+    }
+}

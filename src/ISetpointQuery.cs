@@ -1,0 +1,11 @@
+namespace PrisaDex
+{
+    public interface ISetpointQuery
+    {
+        #region Methods
+
+        double QuerySetpoint(string outputChannel);
+
+        #endregion
+    }
+}

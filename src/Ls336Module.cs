@@ -1,0 +1,33 @@
+using MCSPlatformCommon.Drivers;
+using MCSPlatformCommon.Settings;
+using Prism.Ioc;
+using Prism.Modularity;
+
+namespace PrisaDex
+{
+    public class Ls336Module : IModule
+    {
+        private IContainerProvider container;
+
+        public void OnInitialized(IContainerProvider containerProvider)
+        {
+            // The container must be stored before CreateDriver runs, because CreateDriver reads
+            // this field.
+            container = containerProvider;
+            var driverRegistry = containerProvider.Resolve<IDriverRegistry>();
+            // The driver registered with the registry is created without device settings.
+            // CreateDriver is passed along as the factory for later instances built with real
+            // settings.
+            var driver = CreateDriver(null);
+
+            driverRegistry.Register(driver, CreateDriver, null);
+        }
+
+        private Ls336Driver CreateDriver(DeviceSettings settings)
+        {
+            // Every driver made here is constructed from the module's container, not from a
+            // per-driver child container.
+            return new Ls336Driver(container) {Settings = settings};
+        }
+    }
+}
