@@ -39,7 +39,7 @@ namespace PrisaDex
             // Example: 12.34 percent at range 3 gives "12.3% (units) at range 3". Status text is
             // appended only when the status is not OK.
             var result = $"{OutputPercent:F1}% ({HeaterOutputUnits}) at range {HeaterRange}";
-            if (HeaterStatus != HeaterStatus.OK)
+            if (HeaterStatus != HeaterStatus.Valid)
             {
                 result += " ," + HeaterStatus.GetDescription();
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using PrisaDex.Interfaces;
 using PrisaDex.MLInfrastructure;
 using PrisaDex.MLInfrastructure.Enums;
 

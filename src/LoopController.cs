@@ -465,8 +465,8 @@ namespace PrisaDex
 
             if (isTargetSetpoint)
             {
-                if (previousControlState == MCSPlatformCommon.Drivers.TemperatureControlState.GoingToSetpoint &&
-                    ControlState == MCSPlatformCommon.Drivers.TemperatureControlState.AtSetpoint)
+                if (previousControlState == MCSPlatformCommon.Drivers.TemperatureControlState.Ramping &&
+                    ControlState == MCSPlatformCommon.Drivers.TemperatureControlState.Waiting)
                 {
                     CreateGoToTemperatureResult();
                     FinishGoToTask();
@@ -474,8 +474,8 @@ namespace PrisaDex
             }
             else
             {
-                if (previousControlState == MCSPlatformCommon.Drivers.TemperatureControlState.GoingToTemperature &&
-                    ControlState == MCSPlatformCommon.Drivers.TemperatureControlState.AtTemperature)
+                if (previousControlState == MCSPlatformCommon.Drivers.TemperatureControlState.Settling &&
+                    ControlState == MCSPlatformCommon.Drivers.TemperatureControlState.Settled)
                 {
                     // The task is completed before logging, so the caller gets the result built at
                     // settling even if logging fails.

@@ -77,8 +77,10 @@ namespace PrisaDex
         private List<string> temperatureSensorsCache = new List<string> {"A", "B", "C", "D"};
         private bool hasAlreadyRaisedErrorDetected;
         private bool disposed;
+#if WINDOWS
         private Ls336DriverMonitorViewModel monitorPaneViewModel;
         private Ls336DriverMonitor monitorPaneView;
+#endif
         private bool connected;
         private Exception exception;
         public Ls336Driver(IUnknownStateDeterminer unknownStateDeterminer,
@@ -298,11 +300,11 @@ namespace PrisaDex
             get
             {
                 ThrowOnceIfException();
-                // Ramping means any state other than Control, RampWhileSetpointIsUnknown and None,
-                // so states such as Pause also count as ramping.
-                return ControlState != TemperatureControlState.Control &&
-                       ControlState != TemperatureControlState.RampWhileSetpointIsUnknown &&
-                       ControlState != TemperatureControlState.None;
+                // Ramping means any state other than Settled, Unknown and Off, so states such as
+                // Pause also count as ramping.
+                return ControlState != TemperatureControlState.Settled &&
+                       ControlState != TemperatureControlState.Unknown &&
+                       ControlState != TemperatureControlState.Off;
             }
         }
 
@@ -593,8 +595,10 @@ namespace PrisaDex
             ReadAndApplyTemperaturePlatformConfigurations();
             var templateKey = templateService.AddTemplate(this);
             var template = templateService.GetTemplate(templateKey);
+#if WINDOWS
             monitorPaneViewModel = new Ls336DriverMonitorViewModel(this, template, dispatcher);
             monitorPaneView = new Ls336DriverMonitor(monitorPaneViewModel);
+#endif
             var name = ((Ls336Settings) Settings).SelectedConfiguration;
             if (string.IsNullOrEmpty(name))
             {
@@ -602,7 +606,9 @@ namespace PrisaDex
                 name = "LS336";
             }
             template.Header = $"{name} (\"{Name}\")";
+#if WINDOWS
             template.EmbeddedView = monitorPaneView;
+#endif
             template.ConnectionSwitchEnabled = true;
         }
 

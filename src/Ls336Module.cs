@@ -2,12 +2,18 @@ using MCSPlatformCommon.Drivers;
 using MCSPlatformCommon.Settings;
 using Prism.Ioc;
 using Prism.Modularity;
+using PrisaDex.Services;
 
 namespace PrisaDex
 {
     public class Ls336Module : IModule
     {
         private IContainerProvider container;
+
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterSingleton<ILs336ConfigurationDataService, Ls336ConfigurationDataService>();
+        }
 
         public void OnInitialized(IContainerProvider containerProvider)
         {

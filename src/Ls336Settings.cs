@@ -8,7 +8,6 @@ namespace PrisaDex
     using FluentValidation;
     using FluentValidation.Results;
     using PrisaDex.DomainControllers;
-    using PrisaDex.PrisaDex336.ExceptionsAndWarnings;
     using PrisaDex.PrisaDex336.InstrumentSimulator;
     using MCSPlatformCommon.Communicators;
     using MCSPlatformCommon.Drivers;

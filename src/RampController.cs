@@ -11,7 +11,7 @@ namespace PrisaDex
     /// Runs one loop's setpoint ramp and raises SetpointRampDone once the instrument setpoint
     /// reaches the destination and stops ramping.
     /// </summary>
-    public class RampController : IRampController
+    public class RampController : IRampController, IRequiresKey
     {
         /// <summary>
         /// Guards the fields written on the monitor's thread and read by ramp calls on other
@@ -293,7 +293,7 @@ namespace PrisaDex
 
         private void ThrowIfInvalidHeaterStatus()
         {
-            if (currentHeaterStatus == HeaterStatus.NoError)
+            if (currentHeaterStatus == HeaterStatus.Valid)
             {
                 return;
             }

@@ -12,7 +12,7 @@ namespace PrisaDex
     /// reading sits inside the settle band with low drift or when the timeout passes; it stops
     /// itself before raising.
     /// </summary>
-    public class SettleDetector : ISettleDetector
+    public class SettleDetector : ISettleDetector, IRequiresKey
     {
         #region Private Fields
 
@@ -166,7 +166,7 @@ namespace PrisaDex
             var inputMeasurement = e.TemperatureControllerMeasurement.GetInputMeasurement(inputToDetectSettle);
             // Readings without Ok status are skipped entirely, so they neither settle nor trigger
             // the timeout.
-            if (inputMeasurement.Status != TemperatureMeasurementStatus.Ok)
+            if (inputMeasurement.Status != TemperatureSensorStatus.Valid)
             {
                 return;
             }
@@ -190,7 +190,7 @@ namespace PrisaDex
                     currentTemperatureInKelvin,
                     timestamp.SystemTimestamp,
                     settleCriteriaDomain,
-                    timedOut: true);
+                    isTimeout: true);
 
                 OnTemperatureSettled(eventArgs);
 
@@ -229,7 +229,7 @@ namespace PrisaDex
                     currentTemperatureInKelvin,
                     timestamp.SystemTimestamp,
                     settleCriteriaDomain,
-                    timedOut: false);
+                    isTimeout: false);
 
                 OnTemperatureSettled(eventArgs);
             }

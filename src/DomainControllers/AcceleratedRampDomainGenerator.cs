@@ -8,7 +8,7 @@ namespace PrisaDex.DomainControllers
     /// Builds the ramp rate table for one loop. Uniform mode uses a single fixed rate; other modes
     /// speed up the configured table everywhere except within Minimum1XDegrees of the destination.
     /// </summary>
-    public class AcceleratedRampDomainGenerator : IAcceleratedRampDomainGenerator
+    public class AcceleratedRampDomainGenerator : IAcceleratedRampDomainGenerator, IRequiresKey
     {
         private readonly double minimum1XDegrees;
 

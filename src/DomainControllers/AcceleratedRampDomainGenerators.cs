@@ -8,7 +8,7 @@ namespace PrisaDex.DomainControllers
     public class AcceleratedRampDomainGenerators  : DictionaryOf<IAcceleratedRampDomainGenerator>, IAcceleratedRampDomainGenerators
     {
         public AcceleratedRampDomainGenerators(ITemperatureControllerConfiguration temperatureControllerConfiguration, Func<AcceleratedRampDomainGenerator> factory)
-            : base(temperatureControllerConfiguration, factory, useHardwareChannelsOnly: true, addControlledLoopsToKeys: false)
+            : base(temperatureControllerConfiguration, factory, createLoopKeyValuePairs: true, createInputKeyValuePairs: false)
         {
         }
     }

@@ -153,20 +153,20 @@ namespace PrisaDex.DomainControllers
             bool initiatedRamp = false;
             switch (e.ControlState)
             {
-                case TemperatureControlState.Disabled:
-                case TemperatureControlState.DeviationError:
+                case TemperatureControlState.Off:
+                case TemperatureControlState.Unknown:
                     IsEnabled = false;
                     break;
-                case TemperatureControlState.ControllingRampingToSetpoint:
+                case TemperatureControlState.Ramping:
                     destinationSetpoint = e.DestinationSetpoint;
                     RampingInitiated(e);
                     initiatedRamp = true;
                     IsEnabled = true;
                     break;
-                case TemperatureControlState.ControllingSettled:
-                case TemperatureControlState.ControllingCold:
-                case TemperatureControlState.ControllingPid:
-                case TemperatureControlState.OverheatError:
+                case TemperatureControlState.Waiting:
+                case TemperatureControlState.Settling:
+                case TemperatureControlState.Settled:
+                case TemperatureControlState.Paused:
                     IsEnabled = true;
                     break;
                 default:

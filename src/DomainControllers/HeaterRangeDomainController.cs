@@ -9,7 +9,7 @@ namespace PrisaDex.DomainControllers
     /// Sets the heater output range from the domain that holds the current temperature or setpoint,
     /// and uses the fast mode range during fast ramps until the loop is near the destination.
     /// </summary>
-    public class HeaterRangeDomainController : DomainController<HeaterRangeDomain>, IHeaterRangeDomainController
+    public class HeaterRangeDomainController : DomainController<HeaterRangeDomain>, IHeaterRangeDomainController, IRequiresKey
     {
         private readonly ITemperatureControllerConfiguration temperatureControllerConfiguration;
 
@@ -101,7 +101,7 @@ namespace PrisaDex.DomainControllers
             ChangeToSetpointBoundaryWhenCloseToDestination(setpointInKelvin, temperatureInKelvin);
             if (DomainTable.IsOnNewDomain(kelvin, out var heaterRangeDomain))
             {
-                int heaterRange = rampMode == TemperatureRampMode.FastModeRamp ? heaterRangeDomain.FastModeHeaterRange : heaterRangeDomain.HeaterRange;
+                int heaterRange = rampMode == TemperatureRampMode.Fast ? heaterRangeDomain.FastModeHeaterRange : heaterRangeDomain.HeaterRange;
                 rangeCommand.SetOutputRange(outputChannel, heaterRange);
             }
         }
@@ -112,7 +112,7 @@ namespace PrisaDex.DomainControllers
         /// </summary>
         private void ChangeToNormalModeHeaterRangeWhenCloseToDestination(double kelvin)
         {
-            if (rampMode != TemperatureRampMode.FastModeRamp || !IsCloseToDestination(kelvin))
+            if (rampMode != TemperatureRampMode.Fast || !IsCloseToDestination(kelvin))
             {
                 return;
             }

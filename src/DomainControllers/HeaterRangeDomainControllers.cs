@@ -5,7 +5,7 @@ namespace PrisaDex.DomainControllers
     public class HeaterRangeDomainControllers : DictionaryOf<IHeaterRangeDomainController>, IHeaterRangeDomainControllers
     {
         public HeaterRangeDomainControllers(ITemperatureControllerConfiguration temperatureControllerConfiguration, Func<HeaterRangeDomainController> factory)
-            : base(temperatureControllerConfiguration, factory, useHardwareChannelsOnly: true, addControlledLoopsToKeys: false)
+            : base(temperatureControllerConfiguration, factory, createLoopKeyValuePairs: true, createInputKeyValuePairs: false)
         {
         }
     }

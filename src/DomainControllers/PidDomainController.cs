@@ -8,7 +8,7 @@ namespace PrisaDex.DomainControllers
     /// Sends new PID values to the controller whenever the measured value moves into a different
     /// domain of the loop's PID table.
     /// </summary>
-    public class PidDomainController : DomainController<PidDomain>, IPidDomainController
+    public class PidDomainController : DomainController<PidDomain>, IPidDomainController, IRequiresKey
     {
         private readonly ITemperatureControllerConfiguration temperatureControllerConfiguration;
 

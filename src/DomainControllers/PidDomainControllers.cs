@@ -9,7 +9,7 @@ namespace PrisaDex.DomainControllers
     public class PidDomainControllers : DictionaryOf<IPidDomainController>, IPidDomainControllers
     {
         public PidDomainControllers(ITemperatureControllerConfiguration temperatureControllerConfiguration, Func<IPidDomainController> factory)
-            : base(temperatureControllerConfiguration, factory, useHardwareChannelsOnly: true, addControlledLoopsToKeys: false)
+            : base(temperatureControllerConfiguration, factory, createLoopKeyValuePairs: true, createInputKeyValuePairs: false)
         {
         }
     }

@@ -8,7 +8,7 @@ namespace PrisaDex.DomainControllers
     /// Watches the measurements of one loop and sends the band's ramp rate each time the loop
     /// enters a new band.
     /// </summary>
-    public class RampRateDomainController : DomainController<RampRateDomain>, IRampRateDomainController
+    public class RampRateDomainController : DomainController<RampRateDomain>, IRampRateDomainController, IRequiresKey
     {
         #region Constructors and Destructors
 

@@ -63,7 +63,7 @@ namespace PrisaDex.Errors
         private void Monitor_TemperatureMeasurementsUpdating(object sender, TemperatureControllerMeasurementEventArgs e)
         { 
             OutputMeasurement measurement = e.TemperatureControllerMeasurement.LoopMeasurements[this.key].OutputMeasurement;
-            if (measurement.HeaterStatus != HeaterStatus.NoError)
+            if (measurement.HeaterStatus != HeaterStatus.Valid)
             {
                 string channel = this.temperatureControllerConfiguration.Loops[this.key].Output.Channel;
                 this.OnHeaterErrorDetected(new HeaterErrorEventArgs(this.key, channel, measurement.HeaterStatus));

@@ -3,6 +3,7 @@ namespace PrisaDex.Errors
     using System;
     using System.Diagnostics;
     using PrisaDex.MLInfrastructure.Enums;
+    using Ls336HeaterRange = PrisaDex.PrisaDex336.HeaterRange;
     using PrisaDex.TemperatureMonitor;
     
     /// <summary>

@@ -10,7 +10,7 @@ namespace PrisaDex.Errors
     /// Raises SensorErrorDetected on each measurement update in which the input named by the key
     /// reports a status other than Ok, so it fires again on every update while the fault persists.
     /// </summary>
-    public class SensorErrorDetector : ISensorErrorDetector
+    public class SensorErrorDetector : ISensorErrorDetector, IRequiresKey
     {
         private readonly ITemperatureControllerConfiguration temperatureControllerConfiguration;
 
@@ -69,7 +69,7 @@ namespace PrisaDex.Errors
             // see the measurement.
             var inputMeasurement = e.TemperatureControllerMeasurement.GetInputMeasurement(key);
             var sensorStatus = inputMeasurement.Status;
-            if (sensorStatus != TemperatureSensorStatus.Ok)
+            if (sensorStatus != TemperatureSensorStatus.Valid)
             {
                 // The channel is looked up from the configuration only when a fault is reported,
                 // not on every update.

@@ -9,7 +9,7 @@ namespace PrisaDex.Errors
     public class SensorErrorDetectors : DictionaryOf<ISensorErrorDetector>, ISensorErrorDetectors
     {
         public SensorErrorDetectors(ITemperatureControllerConfiguration temperatureControllerConfiguration, Func<SensorErrorDetector> factory)
-            : base(temperatureControllerConfiguration, factory, useHardwareChannelsOnly: true, addControlledLoopsToKeys: true)
+            : base(temperatureControllerConfiguration, factory, createLoopKeyValuePairs: true, createInputKeyValuePairs: true)
         {
         }
     }

@@ -13,7 +13,7 @@ namespace PrisaDex.Errors
     /// Reports a heater found in range Off while its loop is controlling and the active domain
     /// expects a nonzero range.
     /// </summary>
-    public class UnexpectedHeaterOffDetector : IUnexpectedHeaterOffDetector
+    public class UnexpectedHeaterOffDetector : IUnexpectedHeaterOffDetector, IRequiresKey
     {
         private readonly ITemperatureControllerConfiguration temperatureControllerConfiguration;
 

@@ -8,7 +8,7 @@ namespace PrisaDex.Errors
     public class UnexpectedHeaterOffDetectors : DictionaryOf<IUnexpectedHeaterOffDetector>, IUnexpectedHeaterOffDetectors
     {
         public UnexpectedHeaterOffDetectors(ITemperatureControllerConfiguration temperatureControllerConfiguration, Func<UnexpectedHeaterOffDetector> factory)
-            : base(temperatureControllerConfiguration, factory, useHardwareChannelsOnly: true, addControlledLoopsToKeys: false)
+            : base(temperatureControllerConfiguration, factory, createLoopKeyValuePairs: true, createInputKeyValuePairs: false)
         {
         }
     }

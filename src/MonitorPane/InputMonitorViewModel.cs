@@ -2,6 +2,7 @@ namespace PrisaDex.MonitorPane
 {
     using PrisaDex.MLInfrastructure;
     using PrisaDex.MLInfrastructure.Enums;
+    using Ls336HeaterRange = PrisaDex.PrisaDex336.HeaterRange;
     using MCSPlatformCommon.Communicators;
     using MCSPlatformCommon.Drivers;
     using Prism.Commands;

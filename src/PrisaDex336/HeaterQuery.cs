@@ -66,9 +66,8 @@ namespace PrisaDex.PrisaDex336
 
 			var output = double.Parse(responses[0]);
 			var status = (HeaterStatus)int.Parse(responses[1]);
-			// The fourth comma-separated field of HTRSET? selects the units: "1" means percent,
-			// anything else means current.
-			var outputUnits = responses[2].Split(",".ToCharArray())[3] == "1" ? HeaterOutputUnits.Percent : HeaterOutputUnits.Current;
+			// The fourth comma-separated field of HTRSET? selects the units: 1 current, 2 power.
+			var outputUnits = (HeaterOutputUnits)int.Parse(responses[2].Split(",".ToCharArray())[3]);
 			var range = int.Parse(responses[3]);
 
 			return new HeaterOutput(output, range, outputUnits, status);

@@ -12,13 +12,13 @@ namespace PrisaDex.PrisaDex336
 			switch (optionCard)
 			{
 				case OptionCard.None:
-				case OptionCard.Relay:
-				case OptionCard.VoltageBiasOutput:
+				case OptionCard.Thermocouple:
+				case OptionCard.Capacitance:
 					{
 						var isChannelAvailable = InputChannel.TryParse(inputChannel, out InputChannel channel);
-						// Unassigned is rejected even though it parses. Enum parsing also accepts
-						// numeric strings, which then pass if they are not Unassigned.
-						if (isChannelAvailable && channel != InputChannel.Unassigned)
+						// None is rejected even though it parses. Enum parsing also accepts
+						// numeric strings, which then pass if they are not None.
+						if (isChannelAvailable && channel != InputChannel.None)
 						{
 							return (int)channel;
 						}
@@ -29,7 +29,7 @@ namespace PrisaDex.PrisaDex336
 				case OptionCard.Scanner:
 					{
 						var isChannelAvailable = InputChannelWithScannerOptionCard.TryParse(inputChannel, out InputChannelWithScannerOptionCard channel);
-						if (isChannelAvailable && channel != InputChannelWithScannerOptionCard.Unassigned)
+						if (isChannelAvailable && channel != InputChannelWithScannerOptionCard.None)
 						{
 							return (int)channel;
 						}

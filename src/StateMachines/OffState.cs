@@ -6,7 +6,7 @@ namespace PrisaDex.StateMachines
     /// <summary>
     /// Entry into Off disables the ramp and sets the output range to zero for this loop's channel.
     /// </summary>
-    public class OffState : State, IOffState
+    public class OffState : State, IOffState, IRequiresKey
     {
         private readonly IRangeCommand rangeCommand;
         private readonly IRampCommand rampCommand;

@@ -21,7 +21,7 @@ namespace PrisaDex.StateMachines
         }
 
         /// <summary>
-        /// Resume does nothing when paused from any state other than Ramping, Stabilizing or
+        /// Resume does nothing when paused from any state other than Ramping, Waiting or
         /// Settling.
         /// </summary>
         public override void Resume()
@@ -35,8 +35,8 @@ namespace PrisaDex.StateMachines
                         stateTransitionAtEntry.Setpoint, stateTransitionAtEntry.RampMode, stateTransitionAtEntry.RampRateInDegreesPerMinute);
                     StateController.GoToNextState(stateTransition);
                     break;
-                case TemperatureControlState.Stabilizing:
-                    stateTransition = new StateTransition(TemperatureControlState.Paused, TemperatureControlState.Stabilizing,
+                case TemperatureControlState.Waiting:
+                    stateTransition = new StateTransition(TemperatureControlState.Paused, TemperatureControlState.Waiting,
                         stateTransitionAtEntry.Setpoint, stateTransitionAtEntry.RampMode, stateTransitionAtEntry.RampRateInDegreesPerMinute);
                     StateController.GoToNextState(stateTransition);
                     break;

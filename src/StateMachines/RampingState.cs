@@ -6,7 +6,7 @@ namespace PrisaDex.StateMachines
     /// <summary>
     /// Drives one loop's ramp controller and moves to Stabilizing when the ramp finishes.
     /// </summary>
-    public class RampingState : State, IRampingState
+    public class RampingState : State, IRampingState, IRequiresKey
     {
         private readonly IRampControllers rampControllers;
         private double setpoint;
@@ -87,7 +87,7 @@ namespace PrisaDex.StateMachines
 
         private void RampController_SetpointRampDone(object sender, EventArgs e)
         {
-            var stateTransition = new StateTransition(TemperatureControlState.Ramping, TemperatureControlState.Stabilizing, setpoint, 
+            var stateTransition = new StateTransition(TemperatureControlState.Ramping, TemperatureControlState.Waiting, setpoint, 
                 temperatureRampMode, rampRateInDegreesPerMinute);
             StateController.GoToNextState(stateTransition);
         }

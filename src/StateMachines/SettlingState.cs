@@ -5,7 +5,7 @@ namespace PrisaDex.StateMachines
     /// <summary>
     /// Runs one loop's settle detector and moves to Settled when it reports settling.
     /// </summary>
-    public class SettlingState : State, ISettlingState
+    public class SettlingState : State, ISettlingState, IRequiresKey
     {
         private readonly ISettleDetectors settleDetectors;
         private ISettleDetector settleDetector;

@@ -9,7 +9,7 @@ namespace PrisaDex.StateMachines
     /// turns heating off when a detector reports a fault. SetKey must run before Start or any
     /// command, since the state and detector fields stay null until then.
     /// </summary>
-    public class StateController : IStateController
+    public class StateController : IStateController, IRequiresKey
     {
         private readonly ISensorErrorDetectors sensorErrorDetectors;
         private readonly IHeaterErrorDetectors heaterErrorDetectors;

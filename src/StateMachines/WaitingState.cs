@@ -11,7 +11,7 @@ namespace PrisaDex.StateMachines
     /// moves to Settling. A pause keeps the elapsed time so that resuming only waits for what is
     /// left.
     /// </summary>
-    public class WaitingState : State, IWaitingState
+    public class WaitingState : State, IWaitingState, IRequiresKey
     {
         /// <summary>
         /// The lower bound keeps the remaining wait above zero after resuming from Paused.

@@ -1,0 +1,8 @@
+using System;
+
+namespace PrisaDex.DomainControllers
+{
+    public interface IPidDomainController : IDomainController<PidDomain>, IDisposable
+    {
+    }
+}

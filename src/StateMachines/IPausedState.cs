@@ -1,0 +1,6 @@
+namespace PrisaDex.StateMachines
+{
+    public interface IPausedState : IState
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace PrisaDex.StateMachines
+{
+    public interface IWaitingState : IState
+    {
+    }
+}
