@@ -87,7 +87,7 @@ namespace PrisaDex.Ls336.Tests
             Assert.Equal("A", driver.DefaultTemperatureSensor);
             Assert.Equal(new[] {"SampleLoop"}, driver.TemperatureControls);
             Assert.Equal("SampleLoop", driver.GetTemperatureSensorFriendlyName("A"));
-            Assert.Equal(new[] {"SampleLoop", "ControlLoop", null, null}, driver.AvailableSensors.Select(sensor => sensor.AccessKey));
+            Assert.Equal(new[] {"SampleLoop", "ControlLoop", "", ""}, driver.AvailableSensors.Select(sensor => sensor.AccessKey));
         }
 
         [Fact]
