@@ -12,6 +12,7 @@ namespace PrisaDex.MonitorPane
     using PrisaDex.MLInfrastructure.Interfaces;
     using MCSPlatformCommon.Communicators;
     using MCSPlatformCommon.Drivers;
+    using ITimer = MCSPlatformCommon.Drivers.ITimer;
     using Prism.Commands;
     using Prism.Mvvm;
     using Views;
@@ -350,6 +351,8 @@ namespace PrisaDex.MonitorPane
                 Thread.Sleep(50);
             }
             this.SetNotConnectedValues();
+            this.TurnOffAllOutputsCommand.RaiseCanExecuteChanged();
+            this.ChangeControlParametersCommand.RaiseCanExecuteChanged();
             // A null property name tells bindings that every property may have changed.
             this.RaisePropertyChanged(null);
             this.monitorPaneTemplate.ClearFault();
@@ -364,7 +367,7 @@ namespace PrisaDex.MonitorPane
                     return "--";
                 }
                 // With no active control state there is no setpoint to show.
-                return this.model.ControlState == TemperatureControlState.None
+                return this.model.ControlState == TemperatureControlState.Off
                     ? "--"
                     : Temperature.Create(this.model.DestinationSetpointInPreferredUnits, this.model.PreferredUnits).ToString();
             }
