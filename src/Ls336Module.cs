@@ -13,6 +13,9 @@ namespace PrisaDex
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
             containerRegistry.RegisterSingleton<ILs336ConfigurationDataService, Ls336ConfigurationDataService>();
+#if WINDOWS
+            containerRegistry.RegisterForNavigation<Views.Ls336SettingsView, ViewModels.Ls336SettingsViewModel>("Ls336SettingsView");
+#endif
         }
 
         public void OnInitialized(IContainerProvider containerProvider)

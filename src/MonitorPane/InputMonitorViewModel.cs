@@ -88,6 +88,22 @@ namespace PrisaDex.MonitorPane
         }
         private void ShowChangeControlParametersDialog()
         {
+#if WINDOWS
+            try
+            {
+                var viewModel = new ViewModels.Change336ControlParametersDialogViewModel(this.model.SetPointTemperature,
+                    this.model.MaximumSetpointInPreferredUnits, this.model.MinimumSetpointInPreferredUnits);
+                var view = new Views.Change336ControlParametersDialog(viewModel) {Owner = (System.Windows.Window)owner};
+                if (view.ShowDialog() == true)
+                {
+                    this.model.StartGoToTemperature(viewModel.SetPointTemperature);
+                }
+            }
+            catch (System.Exception exception)
+            {
+                this.monitorPaneTemplate.ReportMonitorPaneOperationExceptionAndDisconnect(exception, "336 monitor pane error updating control parameters");
+            }
+#endif
         }
         private bool CanShowChangeControlParametersDialog()
         {

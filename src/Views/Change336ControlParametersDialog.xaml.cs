@@ -18,6 +18,8 @@ namespace PrisaDex.Views
             InitializeComponent();
 
             DataContext = viewModel;
+            // Window.DialogResult cannot be bound, so the view model's value is handed on here.
+            viewModel.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(viewModel.DialogResult)) DialogResult = viewModel.DialogResult; };
         }
 
         private void SetPointTemperature_OnGotFocus(object sender, RoutedEventArgs e)

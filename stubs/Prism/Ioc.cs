@@ -46,6 +46,9 @@ namespace Prism.Ioc
         public static IContainerRegistry Register<TFrom, TTo>(this IContainerRegistry registry) where TTo : TFrom => registry.Register(typeof(TFrom), typeof(TTo));
 
         public static IContainerRegistry Register<T>(this IContainerRegistry registry, Func<T> factoryMethod) => registry.Register(typeof(T), () => factoryMethod());
+
+        /// <summary>The view is registered as an object under the navigation target's name.</summary>
+        public static void RegisterForNavigation<TView, TViewModel>(this IContainerRegistry registry, string name) => ((UnityContainerExtension) registry).Instance.RegisterType(typeof(object), typeof(TView), name);
     }
 
     /// <summary>
