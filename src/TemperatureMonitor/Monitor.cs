@@ -167,7 +167,6 @@ namespace PrisaDex.TemperatureMonitor
 
             driftUpdater.UpdateDrift(newMeasurement);
             OnTemperatureMeasurementsUpdating(new TemperatureControllerMeasurementEventArgs(newMeasurement));
-            OnTemperatureMeasurementsUpdated(new TemperatureControllerMeasurementEventArgs(newMeasurement));
 
             // The header is logged once on the first stored measurement.
             if (latestMeasurement == null)
@@ -186,6 +185,7 @@ namespace PrisaDex.TemperatureMonitor
             }
 
             latestMeasurement = newMeasurement;
+            OnTemperatureMeasurementsUpdated(new TemperatureControllerMeasurementEventArgs(newMeasurement));
             temperatureLogger.Log(newMeasurement.ToString());
         }
     }
