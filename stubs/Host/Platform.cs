@@ -350,10 +350,10 @@ namespace MCSPlatformCommon.Drivers
             }
         }
 
-        /// <summary>Logs the link's traffic to the log4net logger the interface names.</summary>
+        /// <summary>Logs the link's traffic to the log4net logger the interface names, else the device's.</summary>
         protected void InitializeCommunicationLogger(InterfaceSettings interfaceSettings)
         {
-            CommunicationLogger = new CommunicationLogger(log4net.LogManager.GetLogger(interfaceSettings.CommunicationLoggerName ?? "Communication"), Name);
+            CommunicationLogger = new CommunicationLogger(log4net.LogManager.GetLogger(interfaceSettings.CommunicationLoggerName ?? Settings.CommunicationLoggerName ?? "Communication"), Name);
         }
     }
 
