@@ -138,7 +138,7 @@ namespace PrisaDex
         }
 
         /// <summary>
-        /// Container constructor: only the UI and feed services are resolved here. All other
+        /// Container constructor: only the UI, feed and configuration services are resolved here. All other
         /// collaborators stay null until Initialize injects them, so members that use them need a
         /// connected driver.
         /// </summary>
@@ -150,6 +150,7 @@ namespace PrisaDex
             userPreferences = parentContainer.Resolve<IUserPreferences>();
             dispatcher = parentContainer.Resolve<IDispatcherService>();
             dataFeedEngine = parentContainer.Resolve<IDataFeedEngine>();
+            dataService = parentContainer.Resolve<ILs336ConfigurationDataService>();
             Version = Assembly.GetAssembly(GetType()).GetName().Version.ToString();
         }
         
@@ -623,15 +624,14 @@ namespace PrisaDex
             var ls336Settings = (Ls336Settings)Settings;
             if (ls336Settings.SelectedConfiguration != "PrisaDex 336")
             {
-                var dataService = parentContainer.Resolve<ILs336ConfigurationDataService>();
                 var settings = dataService.LoadConfigurationFile(ls336Settings.SelectedConfiguration);
                 if (settings != null)
                 {
                     settings.CopySupportedInterfacesFrom(Settings);
                     settings.CurrentInterface = Settings.CurrentInterface;
-                    var deviceName = Name;
+                    var deviceName = Settings.Name;
                     Settings = settings;
-                    Name = deviceName;
+                    Settings.Name = deviceName;
                 }
             }
         }
