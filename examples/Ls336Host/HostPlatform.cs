@@ -25,6 +25,7 @@ namespace Ls336Host
         public HostPlatform()
         {
             var baseDirectory = AppContext.BaseDirectory;
+            log4net.GlobalContext.Properties["LogDirectory"] = Path.Combine(Environment.CurrentDirectory, "logs");
             XmlConfigurator.Configure(log4net.LogManager.GetRepository(typeof(HostPlatform).Assembly), new FileInfo(Path.Combine(baseDirectory, "log4net.config")));
 
             Container = new UnityContainerExtension();
@@ -53,11 +54,18 @@ namespace Ls336Host
 
         public MonitorPaneTemplateService MonitorPaneTemplateService { get; } = new MonitorPaneTemplateService();
 
-        /// <summary>A driver from the module's registered factory, added to the monitor pane.</summary>
+        /// <summary>A driver from the module's registered factory, added to the monitor pane (an error is printed).</summary>
         public Ls336Driver CreateDriver(DeviceSettings settings)
         {
             var driver = (Ls336Driver) DriverRegistry.Drivers.Single().Factory(settings);
-            driver.AddToMonitorPane(MonitorPaneTemplateService);
+            try
+            {
+                driver.AddToMonitorPane(MonitorPaneTemplateService);
+            }
+            catch (Exception exception)
+            {
+                Console.WriteLine($"error: {exception.Message}");
+            }
             return driver;
         }
     }
