@@ -132,7 +132,7 @@ namespace Ls336Host
 
         private static object[] Convert(ParameterInfo[] parameters, string[] arguments)
         {
-            var count = parameters.Count(p => p.ParameterType != typeof(CancellationToken));
+            var count = parameters.Count(p => !IsHostSupplied(p.ParameterType));
             if (count > 0 && arguments.Length > count && parameters[0].ParameterType == typeof(string))
             {
                 // Raw instrument text takes the words left over: "Query KRDG? A 500".
@@ -148,6 +148,10 @@ namespace Ls336Host
             for (var i = 0; i < parameters.Length; i++)
             {
                 var type = parameters[i].ParameterType;
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IProgress<>))
+                {
+                    continue;
+                }
                 values[i] = type == typeof(CancellationToken) ? HostCancellation.Token : Convert(type, arguments[next++]);
                 if (values[i] == null)
                 {
@@ -156,6 +160,10 @@ namespace Ls336Host
             }
             return values;
         }
+
+        /// <summary>The host gives its cancellation token, and no progress reporter.</summary>
+        private static bool IsHostSupplied(Type type) =>
+            type == typeof(CancellationToken) || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IProgress<>);
 
         private static object Convert(Type type, string text)
         {

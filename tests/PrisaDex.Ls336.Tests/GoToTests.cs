@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+using System.Threading.Tasks;
+using MCSPlatformCommon.Drivers;
+using PrisaDex.MLInfrastructure;
+using Xunit;
+
+namespace PrisaDex.Ls336.Tests
+{
+    public class GoToTests
+    {
+        private static List<TemperatureControlState> RecordStates(Ls336Driver driver)
+        {
+            var states = new List<TemperatureControlState>();
+            driver.StateChanged += (sender, e) =>
+            {
+                lock (states)
+                {
+                    states.Add(e.ControlState);
+                }
+            };
+            return states;
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            var stopwatch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(stopwatch.Elapsed < TimeSpan.FromSeconds(30), "timed out");
+                Thread.Sleep(50);
+            }
+        }
+
+        [Fact]
+        public void GoToTemperatureRampsAndSettlesFollowingTheDomainTables()
+        {
+            using var test = new TestDriver(settings =>
+            {
+                // Within 5 K of the destination the fast range gives way to the table's own.
+                settings.Minimum1XDegrees = 5;
+                return TestDriver.QuickSettle(settings);
+            });
+            var driver = test.Driver;
+            var states = RecordStates(driver);
+
+            var result = driver.GoToTemperature(Temperature.Kelvin(305), CancellationToken.None);
+
+            Assert.Equal(new[] {TemperatureControlState.Ramping, TemperatureControlState.Waiting, TemperatureControlState.Settling, TemperatureControlState.Settled}, states);
+            Assert.False(result.IsTimeout);
+            Assert.Equal(305, result.FinishTemperatureInPreferredUnits, 0);
+            Assert.Equal(TemperatureControlState.Settled, driver.ControlState);
+            // The heater tables give output 1 range 1 above 300 K and output 2 range 3 above
+            // 300 K; the control loop goes 3 K above the sample (offset table).
+            Assert.Equal("1;3", driver.Query("RANGE? 1;RANGE? 2"));
+            Assert.Equal("+0.0,+2.0,+20.0", driver.Query("PID? 1"));
+            Assert.Equal(308, driver.ReadSetpoint("ControlLoop").Value);
+        }
+
+        [Theory]
+        [InlineData(ControlType.OneLoop)]
+        [InlineData(ControlType.OneLoopWithDedicatedSampleSensor)]
+        public void GoToTemperatureSettlesInTheOneLoopLayouts(ControlType controlType)
+        {
+            using var test = new TestDriver(settings =>
+            {
+                settings.ControlType = controlType;
+                // The oven preset: control input C in °C, sample input D, thermocouple card.
+                return TestDriver.QuickSettle(controlType == ControlType.OneLoop ? settings : settings.CreateDefaultHms8400OvenSettings());
+            });
+            var driver = test.Driver;
+            var target = controlType == ControlType.OneLoop ? 305 : 40;
+
+            var result = driver.GoToTemperature(target, TemperatureRampMode.Uniform, 60, CancellationToken.None);
+
+            Assert.False(result.IsTimeout);
+            Assert.Equal(TemperatureControlState.Settled, driver.ControlState);
+            Assert.Equal(target, driver.GetTemperature(controlType == ControlType.OneLoop ? "A" : "D").Value.Value, 0);
+        }
+
+        [Fact]
+        public void SetpointAndRampRateOutsideTheirLimitsAreErrors()
+        {
+            using var test = new TestDriver();
+            var driver = test.Driver;
+
+            Assert.Throws<ArgumentOutOfRangeException>(() => driver.GoToTemperature(Temperature.Kelvin(900), CancellationToken.None));
+            Assert.Throws<ArgumentOutOfRangeException>(() => driver.GoToTemperature(350, TemperatureRampMode.Uniform, 200, CancellationToken.None));
+            Assert.Throws<ArgumentOutOfRangeException>(() => driver.StartGoToTemperature(Temperature.Kelvin(100)));
+            Assert.Equal(TemperatureControlState.Off, driver.ControlState);
+        }
+
+        [Fact]
+        public void StartGoToTemperatureReturnsAtOnceAndANewStartOrACancelEndsTheOldOne()
+        {
+            using var test = new TestDriver();
+            var driver = test.Driver;
+
+            driver.StartGoToTemperature(Temperature.Kelvin(330));
+            Assert.True(driver.IsTemperatureRamping);
+            WaitFor(() => driver.ReadSetpoint("SampleLoop").Value > 296);
+
+            driver.StartGoToTemperature(Temperature.Kelvin(250));
+            WaitFor(() => driver.ReadSetpoint("SampleLoop").Value < 295);
+            driver.CancelLongRunningProcesses();
+
+            WaitFor(() => !driver.IsTemperatureRamping);
+            Assert.Equal(TemperatureControlState.Settled, driver.ControlState);
+        }
+
+        [Fact]
+        public void GoToSetpointReturnsWhenTheSetpointIsReached()
+        {
+            using var test = new TestDriver();
+            var driver = test.Driver;
+
+            var result = driver.GoToSetpoint(300, TemperatureRampMode.Uniform, 60, CancellationToken.None);
+
+            Assert.Equal(300, driver.ReadSetpoint("SampleLoop").Value);
+            Assert.Equal(TemperatureControlState.Waiting, driver.ControlState);
+            Assert.NotNull(result);
+        }
+
+        [Fact]
+        public async Task TheAsyncFormsCompleteWithTheirResult()
+        {
+            using var test = new TestDriver(TestDriver.QuickSettle);
+            var driver = test.Driver;
+
+            await driver.GoToSetpointAsync(290, TemperatureRampMode.Uniform, 60, CancellationToken.None);
+            Assert.Equal(290, driver.ReadSetpoint("SampleLoop").Value);
+            var result = await driver.GoToTemperatureAsync(292, TemperatureRampMode.Uniform, 60, CancellationToken.None);
+            Assert.Equal(292, result.FinishTemperatureInPreferredUnits, 0);
+        }
+
+        [Fact]
+        public void StepChangeSetpointJumpsWithoutARamp()
+        {
+            using var test = new TestDriver();
+            var driver = test.Driver;
+
+            driver.StepChangeSetpoint("ControlLoop", 310);
+
+            Assert.Equal(310, driver.ReadSetpoint("ControlLoop").Value);
+            Assert.StartsWith("0,", driver.Query("RAMP? 2"));
+        }
+
+        [Fact]
+        public async Task WaitingForATemperatureReturnsItOnceInside()
+        {
+            using var test = new TestDriver();
+            var driver = test.Driver;
+
+            driver.StepChangeSetpoint("SampleLoop", 300);
+            var temperature = await driver.WaitUntilTemperatureRisesAboveAsync(298, CancellationToken.None);
+
+            Assert.InRange(temperature, 298, 300);
+            Assert.InRange(await driver.WaitUntilTemperatureFallsWithinRangeAsync(299, 301, null, CancellationToken.None), 299, 301);
+            Assert.InRange(await driver.WaitUntilTemperatureFallsBelowAsync(301, CancellationToken.None), 299, 301);
+        }
+
+        [Fact]
+        public void PauseHoldsTheRampResumeGoesOnAndStopEnds()
+        {
+            using var test = new TestDriver();
+            var driver = test.Driver;
+
+            driver.StartGoToTemperature(Temperature.Kelvin(330));
+            WaitFor(() => driver.ReadSetpoint("SampleLoop").Value > 296);
+            driver.Pause();
+            Assert.Equal(TemperatureControlState.Paused, driver.ControlState);
+            var held = driver.ReadSetpoint("SampleLoop").Value;
+            Thread.Sleep(500);
+            Assert.Equal(held, driver.ReadSetpoint("SampleLoop").Value);
+
+            driver.Resume();
+            Assert.Equal(TemperatureControlState.Ramping, driver.ControlState);
+            WaitFor(() => driver.ReadSetpoint("SampleLoop").Value > held);
+
+            driver.Stop();
+            Assert.Equal(TemperatureControlState.Settled, driver.ControlState);
+        }
+    }
+}
