@@ -111,6 +111,27 @@ namespace PrisaDex.Ls336.Tests
         }
 
         [Fact]
+        public void ABackgroundFailureIsReportedOnceByTheNextCall()
+        {
+            using var test = new TestDriver(settings =>
+            {
+                settings.SimulatorModeParams.Sensors["A"].SensorErrorType = TemperatureSensorStatus.T_Over;
+                settings.SimulatorModeParams.Sensors["A"].SecondsToSensorError = 1;
+                return settings;
+            });
+            var driver = test.Driver;
+            var failed = new ManualResetEventSlim();
+            driver.SensorErrorDetected += (sender, e) => failed.Set();
+
+            driver.StartGoToTemperature(Temperature.Kelvin(330));
+            Assert.True(failed.Wait(TimeSpan.FromSeconds(10)));
+            Thread.Sleep(200);
+
+            Assert.Throws<InvalidOperationException>(() => driver.IsTemperatureRamping);
+            Assert.False(driver.IsTemperatureRamping);
+        }
+
+        [Fact]
         public void GoToSetpointReturnsWhenTheSetpointIsReached()
         {
             using var test = new TestDriver();
