@@ -302,7 +302,7 @@ namespace PrisaDex
             var message = $"Cannot start ramp because the current heater status is '{heaterStatus}' " +
                           $"for output '{outputChannel}'.";
             logger.Error(message);
-            throw new SensorException(message, key, outputChannel, currentTemperatureStatus);
+            throw new HeaterException(message, key, outputChannel, currentHeaterStatus);
         }
 
         private void RampToDestinationSetpoint(double degreesPerMinute)

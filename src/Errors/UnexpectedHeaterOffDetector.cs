@@ -9,6 +9,8 @@ namespace PrisaDex.Errors
     using PrisaDex.StateMachines;
     using PrisaDex.TemperatureMonitor;
 
+    using MCSPlatformCommon.Drivers;
+
     /// <summary>
     /// Reports a heater found in range Off while its loop is controlling and the active domain
     /// expects a nonzero range.
@@ -23,14 +25,16 @@ namespace PrisaDex.Errors
 
         /// <summary>
         /// Disable takes this lock and Enable releases it, so the measurement handler blocks
-        /// between the two calls. Both must run on the same thread and be paired, or Monitor.Exit
-        /// throws.
+        /// between the two calls. Both must run on the same thread; each is a no-op when the
+        /// detector is already in that state.
         /// </summary>
         private readonly object lockObject = new object();
 
         private IHeaterRangeDomainController heaterRangeDomainController;
 
         private string key;
+
+        private int detectionCount;
 
         private bool disposed;
 
@@ -39,6 +43,7 @@ namespace PrisaDex.Errors
             this.temperatureControllerConfiguration = temperatureControllerConfiguration;
             this.heaterRangeDomainControllers = heaterRangeDomainControllers;
             this.temperatureMonitor = temperatureMonitor;
+            this.temperatureMonitor.TemperatureMeasurementsUpdated += TemperatureMonitor_TemperatureMeasurementsUpdated;
         }
 
         public event EventHandler<UnexpectedHeaterOffEventArgs> UnexpectedHeaterOffDetected;
@@ -53,12 +58,12 @@ namespace PrisaDex.Errors
 
         public void Enable()
         {
-            System.Threading.Monitor.Exit(lockObject);
+            if (System.Threading.Monitor.IsEntered(lockObject)) System.Threading.Monitor.Exit(lockObject);
         }
 
         public void Disable()
         {
-            System.Threading.Monitor.Enter(lockObject);
+            if (!System.Threading.Monitor.IsEntered(lockObject)) System.Threading.Monitor.Enter(lockObject);
         }
 
         public void Dispose()
@@ -81,8 +86,6 @@ namespace PrisaDex.Errors
 
             if (disposing)
             {
-                // Only unsubscription appears here; the handler must be subscribed elsewhere for
-                // the detector to fire.
                 temperatureMonitor.TemperatureMeasurementsUpdated -= TemperatureMonitor_TemperatureMeasurementsUpdated;
                 disposed = true;
             }
@@ -92,8 +95,8 @@ namespace PrisaDex.Errors
         {
             var controlState = temperatureControllerConfiguration.Loops[key].StateController.CurrentState.ControlState;
             // A loop that is not controlling may have its output Off on purpose, so it is never
-            // reported.
-            if (!controlState.IsControlling())
+            // reported; nor is a loop in Unknown, which has no heater range domain to expect.
+            if (!controlState.IsControlling() || controlState == TemperatureControlState.Unknown)
             {
                 // When disabled, Output is normally set in Off mode.
                 return;
@@ -119,6 +122,14 @@ namespace PrisaDex.Errors
                 // Reports only when the heater reads Off and the current domain expects a range
                 // other than Off.
                 if (actualHeaterRange != HeaterRange.Off || expectedHeaterRange == HeaterRange.Off)
+                {
+                    detectionCount = 0;
+                    return;
+                }
+
+                // Reports only after UnexpectedHeaterOffDetectionCount detections in a row, so the
+                // reading taken just before a new domain's range is sent is not reported.
+                if (++detectionCount < temperatureControllerConfiguration.UnexpectedHeaterOffDetectionCount)
                 {
                     return;
                 }
