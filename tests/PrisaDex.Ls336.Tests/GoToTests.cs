@@ -116,7 +116,7 @@ namespace PrisaDex.Ls336.Tests
             using var test = new TestDriver(settings =>
             {
                 settings.SimulatorModeParams.Sensors["A"].SensorErrorType = TemperatureSensorStatus.T_Over;
-                settings.SimulatorModeParams.Sensors["A"].SecondsToSensorError = 1;
+                settings.SimulatorModeParams.Sensors["A"].SecondsToSensorError = 3;
                 return settings;
             });
             var driver = test.Driver;

@@ -88,14 +88,14 @@ namespace PrisaDex.Ls336.Tests
                 {
                     case "sensor":
                         simulator.Sensors["A"].SensorErrorType = TemperatureSensorStatus.T_Over;
-                        simulator.Sensors["A"].SecondsToSensorError = 1;
+                        simulator.Sensors["A"].SecondsToSensorError = 3;
                         break;
                     case "heater":
                         simulator.HeaterOutputs["2"].HeaterStatus = HeaterStatus.HeaterShort;
-                        simulator.HeaterOutputs["2"].SecondsToHeaterError = 1;
+                        simulator.HeaterOutputs["2"].SecondsToHeaterError = 3;
                         break;
                     case "off":
-                        simulator.HeaterOutputs["2"].SecondsToAbruptlyTurnOffHeater = 1;
+                        simulator.HeaterOutputs["2"].SecondsToAbruptlyTurnOffHeater = 3;
                         break;
                     case "full":
                         // Output 2 goes to range High once the control input passes 300 K.
