@@ -135,9 +135,15 @@ namespace Ls336Host
             var count = parameters.Count(p => !IsHostSupplied(p.ParameterType));
             if (count > 0 && arguments.Length > count && parameters[0].ParameterType == typeof(string))
             {
-                // Raw instrument text takes the words left over: "Query KRDG? A 500".
+                // Raw instrument text takes the words left over: "Query KRDG? A 500". A number after
+                // a bare mnemonic is its argument, not the timeout: "Query KRDG? A;SETP? 1".
                 var extra = arguments.Length - count + 1;
-                arguments = new[] {string.Join(" ", arguments.Take(extra))}.Concat(arguments.Skip(extra)).ToArray();
+                var text = string.Join(" ", arguments.Take(extra));
+                if (count > 1 && !text.Split(';').Last().Trim().Contains(' '))
+                {
+                    return null;
+                }
+                arguments = new[] {text}.Concat(arguments.Skip(extra)).ToArray();
             }
             if (count != arguments.Length)
             {
