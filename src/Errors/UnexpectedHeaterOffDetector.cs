@@ -25,8 +25,8 @@ namespace PrisaDex.Errors
 
         /// <summary>
         /// Disable takes this lock and Enable releases it, so the measurement handler blocks
-        /// between the two calls. Both must run on the same thread; each is a no-op when the
-        /// detector is already in that state.
+        /// between the two calls. Both must run on the same thread and be paired, or Monitor.Exit
+        /// throws.
         /// </summary>
         private readonly object lockObject = new object();
 
@@ -58,12 +58,12 @@ namespace PrisaDex.Errors
 
         public void Enable()
         {
-            if (System.Threading.Monitor.IsEntered(lockObject)) System.Threading.Monitor.Exit(lockObject);
+            System.Threading.Monitor.Exit(lockObject);
         }
 
         public void Disable()
         {
-            if (!System.Threading.Monitor.IsEntered(lockObject)) System.Threading.Monitor.Enter(lockObject);
+            System.Threading.Monitor.Enter(lockObject);
         }
 
         public void Dispose()

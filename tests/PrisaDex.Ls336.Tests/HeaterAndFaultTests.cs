@@ -235,21 +235,5 @@ namespace PrisaDex.Ls336.Tests
             Assert.Equal("1", heaterException.Channel);
             Assert.Equal(HeaterStatus.HeaterOpen, heaterException.HeaterStatus);
         }
-
-        [Fact]
-        public void UnexpectedHeaterOffEnableAndDisableAreBalanced()
-        {
-            new HostPlatform();
-            var settings = new Ls336Settings();
-            var detector = new UnexpectedHeaterOffDetector(settings, null, new TemperatureMonitor.Monitor(null, null, null, null, null, settings));
-
-            detector.Enable();
-            detector.Disable();
-            detector.Disable();
-            detector.Enable();
-
-            // The lock is free again, so another thread can take it.
-            Assert.True(Task.Run(detector.Disable).Wait(1000));
-        }
     }
 }
