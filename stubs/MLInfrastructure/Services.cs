@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Threading;
 using FluentValidation.Results;
@@ -70,11 +69,9 @@ namespace PrisaDex.MLInfrastructure.Models
 {
     /// <summary>A bindable model whose Validate result is published as its errors.</summary>
     [DataContract(Namespace = "")]
-    public abstract class ModelBase : INotifyPropertyChanged, INotifyDataErrorInfo
+    public abstract class ModelBase : Prism.Mvvm.BindableBase, INotifyDataErrorInfo
     {
         private ValidationResult validationResult = new ValidationResult();
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public event EventHandler<DataErrorsChangedEventArgs> ErrorsChanged;
 
@@ -95,22 +92,6 @@ namespace PrisaDex.MLInfrastructure.Models
         }
 
         protected virtual ValidationResult Validate() => new ValidationResult();
-
-        protected bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
-        {
-            if (EqualityComparer<T>.Default.Equals(storage, value))
-            {
-                return false;
-            }
-            storage = value;
-            RaisePropertyChanged(propertyName);
-            return true;
-        }
-
-        protected void RaisePropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
     }
 }
 
