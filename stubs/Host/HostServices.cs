@@ -107,7 +107,12 @@ namespace MCSPlatformCommon.Host
 
         public List<string> Reports { get; } = new List<string>();
 
-        public event EventHandler TemplateClosing;
+        /// <summary>A console pane is never closed.</summary>
+        public event EventHandler TemplateClosing
+        {
+            add { }
+            remove { }
+        }
 
         public void ReportMonitorPaneOperationException(Exception exception, string context) => Reports.Add($"{context}: {exception.Message}");
 
@@ -121,7 +126,6 @@ namespace MCSPlatformCommon.Host
 
         public void LogError(string message, Category category) => Reports.Add(message);
 
-        public void Close() => TemplateClosing?.Invoke(this, EventArgs.Empty);
 #if WINDOWS
 
         public void ShowErrorDialog(string title, string message, System.Windows.MessageBoxImage icon, string details, object owner) => Reports.Add($"{title}: {message}");

@@ -145,19 +145,11 @@ namespace Prism.Regions
 
     public class NavigationResult
     {
-        public NavigationResult(bool? result)
-        {
-            Result = result;
-        }
-
-        public bool? Result { get; }
     }
 
     public class NavigationParameters : IEnumerable<KeyValuePair<string, object>>
     {
         private readonly List<KeyValuePair<string, object>> entries = new List<KeyValuePair<string, object>>();
-
-        public object this[string key] => entries.Find(entry => entry.Key == key).Value;
 
         public void Add(string key, object value) => entries.Add(new KeyValuePair<string, object>(key, value));
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using MCSPlatformCommon.Drivers;
@@ -24,15 +23,7 @@ namespace PrisaDex.Ls336.Tests
             return states;
         }
 
-        private static void WaitFor(Func<bool> condition)
-        {
-            var stopwatch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(stopwatch.Elapsed < TimeSpan.FromSeconds(30), "timed out");
-                Thread.Sleep(50);
-            }
-        }
+        private static void WaitFor(Func<bool> condition) => Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(30)), "timed out");
 
         [Fact]
         public void GoToTemperatureRampsAndSettlesFollowingTheDomainTables()
