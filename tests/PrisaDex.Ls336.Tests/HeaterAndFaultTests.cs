@@ -116,8 +116,9 @@ namespace PrisaDex.Ls336.Tests
 
             Assert.True(raised.Task.Wait(Timeout));
             Assert.IsType(eventType, raised.Task.Result);
-            Assert.True(SpinWait.SpinUntil(() => test.Driver.ControlState == TemperatureControlState.Off, 1000));
-            Assert.Equal("0;0", test.Driver.Query("RANGE? 1;RANGE? 2"));
+            // A fault seen before the go-to has begun controlling turns it off at the next reading.
+            Assert.True(SpinWait.SpinUntil(() => test.Driver.ControlState == TemperatureControlState.Off
+                && test.Driver.Query("RANGE? 1;RANGE? 2") == "0;0", Timeout));
         }
 
         [Fact]

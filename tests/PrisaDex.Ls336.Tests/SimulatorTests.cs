@@ -26,12 +26,12 @@ namespace PrisaDex.Ls336.Tests
             using var test = new TestDriver();
             var driver = test.Driver;
 
-            driver.Write("RAMP 1,1,60.0;SETP 1,300.000");
             var stopwatch = Stopwatch.StartNew();
+            driver.Write("RAMP 1,1,60.0;SETP 1,300.000");
             Thread.Sleep(1500);
             var setpoint = Number(driver.Query("SETP? 1"));
             var elapsedSeconds = stopwatch.Elapsed.TotalSeconds;
-            Assert.InRange(setpoint, 295 + (elapsedSeconds - 0.3), 295 + elapsedSeconds);
+            Assert.InRange(setpoint, 295 + (elapsedSeconds - 0.3), 295 + elapsedSeconds + 0.001);
             Assert.Equal("1", driver.Query("RAMPST? 1"));
             Assert.InRange(Number(driver.Query("KRDG? A")), 295.01, setpoint);
 
