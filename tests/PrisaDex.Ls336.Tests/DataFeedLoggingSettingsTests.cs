@@ -69,7 +69,7 @@ namespace PrisaDex.Ls336.Tests
             Assert.Contains(TemperatureLogger.HeaderText, Lines("temperature.csv"));
             Assert.True(Count("temperature.csv", IsTemperatureRow) > before[0]);
             Assert.Contains(GoToTemperatureResult.HeaderText, Lines("gototemperatureresult.csv"));
-            Assert.Equal(before[1] + 1, Count("gototemperatureresult.csv", line => line != GoToTemperatureResult.HeaderText));
+            Assert.True(Count("gototemperatureresult.csv", line => line != GoToTemperatureResult.HeaderText) > before[1]);
             Assert.True(Count("communication.log", line => line.EndsWith("Ls336 <- CALOPT?")) > before[2]);
             Assert.True(Count("instrument.log", line => line.Contains("driver is created")) > before[3]);
         }

@@ -39,6 +39,8 @@ namespace PrisaDex.Ls336.Tests
 
             var result = driver.GoToTemperature(Temperature.Kelvin(305), CancellationToken.None);
 
+            // The go-to task is finished before the change to Settled is raised.
+            WaitFor(() => { lock (states) return states.Count == 4; });
             Assert.Equal(new[] {TemperatureControlState.Ramping, TemperatureControlState.Waiting, TemperatureControlState.Settling, TemperatureControlState.Settled}, states);
             Assert.False(result.IsTimeout);
             Assert.Equal(305, result.FinishTemperatureInPreferredUnits, 0);
@@ -116,9 +118,9 @@ namespace PrisaDex.Ls336.Tests
 
             driver.StartGoToTemperature(Temperature.Kelvin(330));
             Assert.True(failed.Wait(TimeSpan.FromSeconds(10)));
-            Thread.Sleep(200);
 
-            Assert.Throws<InvalidOperationException>(() => driver.IsTemperatureRamping);
+            // A fault seen before the go-to has begun controlling fails it at the next reading.
+            WaitFor(() => Record.Exception(() => driver.IsTemperatureRamping) is InvalidOperationException);
             Assert.False(driver.IsTemperatureRamping);
         }
 
