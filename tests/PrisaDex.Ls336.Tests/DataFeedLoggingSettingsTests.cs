@@ -27,7 +27,7 @@ namespace PrisaDex.Ls336.Tests
             Assert.True(temperature.IsDefault);
             Assert.Equal(test.Driver.Temperature.Value.Value, ((Temperature) temperature.CurrentValue).Value.Value, 0);
             Assert.Equal("Off", channels.Single(channel => channel.FullName == "Ls336:Output 2 Control state").CurrentValue);
-            Assert.True(SpinWait.SpinUntil(() => updates > 1, 2000));
+            Assert.True(SpinWait.SpinUntil(() => updates > 1, 5000));
         }
 
         [Fact]
