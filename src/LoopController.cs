@@ -140,8 +140,8 @@ namespace PrisaDex
             double rampRateInDegreesPerMinute,
             CancellationToken cancellationToken)
         {
-            // Cleared before starting so the state handler waits for AtTemperature rather than
-            // AtSetpoint.
+            // Cleared before starting so the state handler waits for Settled rather than
+            // Waiting.
             isTargetSetpoint = false;
             PrepareForLoggingControlResult(temperatureInPreferredUnits, rampMode, rampRateInDegreesPerMinute);
 

@@ -4,7 +4,7 @@ using MCSPlatformCommon.Drivers;
 namespace PrisaDex.StateMachines
 {
     /// <summary>
-    /// Drives one loop's ramp controller and moves to Stabilizing when the ramp finishes.
+    /// Drives one loop's ramp controller and moves to Waiting when the ramp finishes.
     /// </summary>
     public class RampingState : State, IRampingState, IRequiresKey
     {
