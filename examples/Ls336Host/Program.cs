@@ -154,11 +154,12 @@ namespace Ls336Host
             for (var i = 0; i < parameters.Length; i++)
             {
                 var type = parameters[i].ParameterType;
-                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IProgress<>))
+                if (IsHostSupplied(type))
                 {
+                    values[i] = type == typeof(CancellationToken) ? HostCancellation.Token : null;
                     continue;
                 }
-                values[i] = type == typeof(CancellationToken) ? HostCancellation.Token : Convert(type, arguments[next++]);
+                values[i] = Convert(type, arguments[next++]);
                 if (values[i] == null)
                 {
                     return null;
