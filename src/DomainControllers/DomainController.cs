@@ -102,7 +102,7 @@ namespace PrisaDex.DomainControllers
 
         public T GetCurrentDomain()
         {
-            return DomainTable.CurrentDomain;
+            return DomainTable?.CurrentDomain;
         }
 
         public T GetDomain(double setpoint)

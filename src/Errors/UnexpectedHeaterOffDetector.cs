@@ -118,7 +118,9 @@ namespace PrisaDex.Errors
                 }
 
                 var actualHeaterRange = (HeaterRange)loopMeasurement.OutputMeasurement.HeaterRange;
-                var expectedHeaterRange = (HeaterRange)heaterRangeDomainController.GetCurrentDomain().HeaterRange;
+                // A loop entering its first ramp can read as controlling before the ramp has given
+                // its heater range controller a table, so no domain yet expects nothing.
+                var expectedHeaterRange = (HeaterRange)(heaterRangeDomainController.GetCurrentDomain()?.HeaterRange ?? 0);
                 // Reports only when the heater reads Off and the current domain expects a range
                 // other than Off.
                 if (actualHeaterRange != HeaterRange.Off || expectedHeaterRange == HeaterRange.Off)
