@@ -19,8 +19,9 @@ namespace PrisaDex.Ls336.Tests
             using var test = new TestDriver();
             var driver = test.Driver;
             driver.StartGoToTemperature(Temperature.Kelvin(330));
-            // The go-to starts in the background; the control loop's ramp is its last step.
-            Assert.True(SpinWait.SpinUntil(() => driver.Query("RAMP? 2").StartsWith("1,"), TimeSpan.FromSeconds(10)));
+            // The go-to starts in the background; the control loop's ramp, then its heater range,
+            // are its last steps.
+            Assert.True(SpinWait.SpinUntil(() => driver.Query("RAMP? 2").StartsWith("1,") && driver.Query("RANGE? 2") != "0", TimeSpan.FromSeconds(10)));
             driver.Write("RAMP 3,1,5;RANGE 3,1;RANGE 4,1");
 
             driver.TurnOffHeater();
