@@ -133,13 +133,14 @@ namespace Ls336Host
         private static object[] Convert(ParameterInfo[] parameters, string[] arguments)
         {
             var count = parameters.Count(p => !IsHostSupplied(p.ParameterType));
-            if (count > 0 && arguments.Length > count && parameters[0].ParameterType == typeof(string))
+            if (count > 0 && arguments.Length >= count && parameters[0].ParameterType == typeof(string))
             {
                 // Raw instrument text takes the words left over: "Query KRDG? A 500". A number after
                 // a bare mnemonic is its argument, not the timeout: "Query KRDG? A;SETP? 1".
                 var extra = arguments.Length - count + 1;
                 var text = string.Join(" ", arguments.Take(extra));
-                if (count > 1 && !text.Split(';').Last().Trim().Contains(' '))
+                var last = text.Split(';').Last().Trim();
+                if (count > 1 && !last.Contains(' ') && last.EndsWith("?"))
                 {
                     return null;
                 }
