@@ -111,12 +111,12 @@ namespace PrisaDex
             lastCurrentValue = Math.Max(lastCurrentValue, diff);
             var remaining = goal - diff;
             var estimate = string.Empty;
-            // The time estimate is shown only when the drift points toward the range; otherwise it
-            // stays empty.
-            if ((lessThanMin && inputMeasurement.DriftPerMinute > 0) ||
-                (!lessThanMin && inputMeasurement.DriftPerMinute < 0))
+            // The time estimate is shown only when the drift points toward the range and the time
+            // fits a TimeSpan; otherwise it stays empty.
+            var minutes = Math.Abs(remaining / inputMeasurement.DriftPerMinute);
+            if (((lessThanMin && inputMeasurement.DriftPerMinute > 0) ||
+                (!lessThanMin && inputMeasurement.DriftPerMinute < 0)) && minutes < TimeSpan.MaxValue.TotalMinutes)
             {
-                var minutes = Math.Abs(remaining / inputMeasurement.DriftPerMinute);
                 // For example, 30 degrees remaining at 2 degrees per minute gives 15 minutes,
                 // shown as "00:15:00"; intervals of 24 hours or more wrap in the hh field.
                 estimate = $@"{TimeSpan.FromMinutes(minutes):hh\:mm\:ss}";

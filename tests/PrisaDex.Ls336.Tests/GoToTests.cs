@@ -166,9 +166,18 @@ namespace PrisaDex.Ls336.Tests
         {
             using var test = new TestDriver();
             var driver = test.Driver;
+            var readings = 0;
+            var errors = 0;
+            driver.TemperatureMeasurementsUpdated += (sender, e) => readings++;
+            driver.ErrorDetectedWhileMonitoring += (sender, e) => errors++;
 
+            // While the reading holds still at 295 K, the wait goes on and so does the monitor.
+            var waiting = driver.WaitUntilTemperatureRisesAboveAsync(298, CancellationToken.None);
+            WaitFor(() => readings > 10);
+            Assert.Equal(0, errors);
+            Assert.False(waiting.IsCompleted);
             driver.StepChangeSetpoint("SampleLoop", 300);
-            var temperature = await driver.WaitUntilTemperatureRisesAboveAsync(298, CancellationToken.None);
+            var temperature = await waiting;
 
             Assert.InRange(temperature, 298, 300);
             Assert.InRange(await driver.WaitUntilTemperatureFallsWithinRangeAsync(299, 301, null, CancellationToken.None), 299, 301);
