@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using MCSPlatformCommon.Drivers;
-using PrisaDex.Logging;
 using PrisaDex.MLInfrastructure;
 using PrisaDex.Services;
 using Prism.Ioc;
@@ -54,7 +53,10 @@ namespace PrisaDex.Ls336.Tests
         [Fact]
         public void TheLoggersOfTheSettingsWriteTheirHeadersAndRows()
         {
-            bool IsTemperatureRow(string line) => char.IsDigit(line[0]) && line.Split(',').Length == TemperatureLogger.HeaderText.Split(',').Length;
+            // The two-loop layout's header and its 28 columns (the static header text is shared
+            // by the parallel tests' monitors, so it is not read here).
+            const string header = "Timestamp,Driver control state,Loop control state (SampleLoop),";
+            bool IsTemperatureRow(string line) => char.IsDigit(line[0]) && line.Split(',').Length == 2 + 2 * 13;
             var before = new[]
             {
                 Count("temperature.csv", IsTemperatureRow), Count("gototemperatureresult.csv", line => line != GoToTemperatureResult.HeaderText),
@@ -65,8 +67,7 @@ namespace PrisaDex.Ls336.Tests
                 test.Driver.GoToTemperature(Temperature.Kelvin(295), CancellationToken.None);
             }
 
-            Assert.StartsWith("Timestamp,Driver control state,Loop control state (SampleLoop),", TemperatureLogger.HeaderText);
-            Assert.Contains(TemperatureLogger.HeaderText, Lines("temperature.csv"));
+            Assert.Contains(Lines("temperature.csv"), line => line.StartsWith(header));
             Assert.True(Count("temperature.csv", IsTemperatureRow) > before[0]);
             Assert.Contains(GoToTemperatureResult.HeaderText, Lines("gototemperatureresult.csv"));
             Assert.True(Count("gototemperatureresult.csv", line => line != GoToTemperatureResult.HeaderText) > before[1]);
