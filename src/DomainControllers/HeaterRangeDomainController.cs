@@ -84,25 +84,35 @@ namespace PrisaDex.DomainControllers
                 return;
             }
 
-            var setpointInKelvin = preferredUnits.ConvertToSi(temperatureControllerMeasurement.LoopMeasurements[loopKey].OutputMeasurement.SetpointInPreferredUnits);
-            var temperatureInKelvin = preferredUnits.ConvertToSi(temperatureControllerMeasurement.LoopMeasurements[loopKey].InputMeasurement.TemperatureInPreferredUnits);
-
-            var kelvin = useTemperatureReadingForDomainBoundaries ? temperatureInKelvin : setpointInKelvin;
-            // Uses the value decided on the previous update; the flag is recomputed below, so the
-            // switch takes effect one update later.
-            if (forceSetpointDomainBoundary)
+            // A change to Off holds the state controller's lock from the Off state's range 0 until
+            // this controller is disabled, so a range is decided and written under that lock.
+            lock (StateController)
             {
-                kelvin = setpointInKelvin;
-            }
+                if (!IsEnabled)
+                {
+                    return;
+                }
 
-            // Must run before the domain check so the normal range replaces the fast one near the
-            // destination.
-            ChangeToNormalModeHeaterRangeWhenCloseToDestination(kelvin);
-            ChangeToSetpointBoundaryWhenCloseToDestination(setpointInKelvin, temperatureInKelvin);
-            if (DomainTable.IsOnNewDomain(kelvin, out var heaterRangeDomain))
-            {
-                int heaterRange = rampMode == TemperatureRampMode.Fast ? heaterRangeDomain.FastModeHeaterRange : heaterRangeDomain.HeaterRange;
-                rangeCommand.SetOutputRange(outputChannel, heaterRange);
+                var setpointInKelvin = preferredUnits.ConvertToSi(temperatureControllerMeasurement.LoopMeasurements[loopKey].OutputMeasurement.SetpointInPreferredUnits);
+                var temperatureInKelvin = preferredUnits.ConvertToSi(temperatureControllerMeasurement.LoopMeasurements[loopKey].InputMeasurement.TemperatureInPreferredUnits);
+
+                var kelvin = useTemperatureReadingForDomainBoundaries ? temperatureInKelvin : setpointInKelvin;
+                // Uses the value decided on the previous update; the flag is recomputed below, so the
+                // switch takes effect one update later.
+                if (forceSetpointDomainBoundary)
+                {
+                    kelvin = setpointInKelvin;
+                }
+
+                // Must run before the domain check so the normal range replaces the fast one near the
+                // destination.
+                ChangeToNormalModeHeaterRangeWhenCloseToDestination(kelvin);
+                ChangeToSetpointBoundaryWhenCloseToDestination(setpointInKelvin, temperatureInKelvin);
+                if (DomainTable.IsOnNewDomain(kelvin, out var heaterRangeDomain))
+                {
+                    int heaterRange = rampMode == TemperatureRampMode.Fast ? heaterRangeDomain.FastModeHeaterRange : heaterRangeDomain.HeaterRange;
+                    rangeCommand.SetOutputRange(outputChannel, heaterRange);
+                }
             }
         }
 

@@ -172,6 +172,22 @@ namespace PrisaDex.StateMachines
         /// </summary>
         public void GoToNextState(StateTransition stateTransition)
         {
+            if (stateTransition.NextState != TemperatureControlState.Off)
+            {
+                this.ChangeState(stateTransition);
+                return;
+            }
+
+            // The heater range domain controller writes under this lock, so none of its ranges
+            // lands after the Off state's range 0 and before the change to Off disables it.
+            lock (this)
+            {
+                this.ChangeState(stateTransition);
+            }
+        }
+
+        private void ChangeState(StateTransition stateTransition)
+        {
             IState state = this.CurrentState;
             switch (stateTransition.NextState)
             {
