@@ -47,10 +47,6 @@ namespace PrisaDex.MonitorPane
             this.model.PropertyChanged += this.Model_PropertyChanged;
             // The 750 is passed to the driver. This class does not use it.
             this.model.RegisterDisconnectCallback(this.Model_DisconnectCallback, 750);
-            if (this.model.Connected)
-            {
-                this.IsControlParametersButtonVisible = true;
-            }
             this.InputMonitors = new ObservableCollection<InputMonitor>();
 
             this.monitorPaneTemplate = monitorPaneTemplate;
@@ -63,6 +59,12 @@ namespace PrisaDex.MonitorPane
             this.timer = monitorPaneTemplate.RefreshTimer;
             this.timer.Interval = TimeSpan.FromMilliseconds(RefreshInterval);
             this.timer.Tick += this.Timer_Tick;
+            // A pane made for a driver that is already connected gets no ConnectionComplete, so
+            // its rows are built and polling started here.
+            if (this.model.Connected)
+            {
+                this.Model_ConnectionComplete(this, EventArgs.Empty);
+            }
             this.UpdateState();
         }
 
@@ -312,10 +314,12 @@ namespace PrisaDex.MonitorPane
         }
 
         /// <summary>
-        /// Detaches the handlers so a closed pane stops refreshing and reacting to the driver.
+        /// Stops the timer and detaches the handlers so a closed pane stops refreshing and reacting
+        /// to the driver. The driver offers no way to unregister the disconnect callback.
         /// </summary>
         private void MonitorPaneTemplate_OnTemplateClosing(object sender, System.EventArgs e)
         {
+            this.timer.Stop();
             this.model.ConnectionComplete -= this.Model_ConnectionComplete;
             this.monitorPaneTemplate.TemplateClosing -= this.MonitorPaneTemplate_OnTemplateClosing;
             this.monitorPaneTemplate.RefreshTimer.Tick -= this.Timer_Tick;
@@ -353,6 +357,7 @@ namespace PrisaDex.MonitorPane
             this.SetNotConnectedValues();
             this.TurnOffAllOutputsCommand.RaiseCanExecuteChanged();
             this.ChangeControlParametersCommand.RaiseCanExecuteChanged();
+            this.IsControlParametersButtonVisible = false;
             // A null property name tells bindings that every property may have changed.
             this.RaisePropertyChanged(null);
             this.monitorPaneTemplate.ClearFault();
