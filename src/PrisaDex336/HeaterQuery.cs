@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using PrisaDex.MLInfrastructure.InstrumentDriverCore;
 using MCSPlatformCommon.Communicators;
 using ILogger = PrisaDex.MLInfrastructure.InstrumentDriverCore.ILogger;
@@ -64,7 +65,7 @@ namespace PrisaDex.PrisaDex336
 
 			var responses = communicator.Query(query).Split(";".ToCharArray());
 
-			var output = double.Parse(responses[0]);
+			var output = double.Parse(responses[0], CultureInfo.InvariantCulture);
 			var status = (HeaterStatus)int.Parse(responses[1]);
 			// The fourth comma-separated field of HTRSET? selects the units: 1 current, 2 power.
 			var outputUnits = (HeaterOutputUnits)int.Parse(responses[2].Split(",".ToCharArray())[3]);
@@ -77,7 +78,7 @@ namespace PrisaDex.PrisaDex336
 		{
 			var query = $"AOUT? {outputChannel};RANGE? {outputChannel}";
 			var responses = communicator.Query(query).Split(";".ToCharArray());
-			var output = double.Parse(responses[0]);
+			var output = double.Parse(responses[0], CultureInfo.InvariantCulture);
 			var range = int.Parse(responses[1]);
 			// Analog outputs have no heater status, so Valid is always reported.
 			return new HeaterOutput(output, range, HeaterOutputUnits.AnalogOutputVoltage, HeaterStatus.Valid);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using PrisaDex.MLInfrastructure.Enums;
 using PrisaDex.MLInfrastructure.InstrumentDriverCore;
@@ -117,7 +118,7 @@ namespace PrisaDex.PrisaDex336
 			{
 				// The fourth comma-separated field of the CRVHDR? reply is taken as the curve
 				// limit in kelvin.
-				curveLimitInKelvin = double.Parse(temperatureParameters[3]);
+				curveLimitInKelvin = double.Parse(temperatureParameters[3], CultureInfo.InvariantCulture);
 			}
 			catch (IndexOutOfRangeException ex)
 			{
@@ -170,8 +171,9 @@ namespace PrisaDex.PrisaDex336
 				$"{input.FilterPoints},{input.FilterWindow}" +
 				";";
 
-			// The last command has no trailing ';'.
-			command += $"TLIMIT {input.Channel},{input.ShutdownTemperature}";
+			// The last command has no trailing ';'. The limit is written with a decimal point
+			// whatever the culture.
+			command += FormattableString.Invariant($"TLIMIT {input.Channel},{input.ShutdownTemperature}");
 			return command;
 		}
 	}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using PrisaDex.MLInfrastructure.Enums;
 using PrisaDex.MLInfrastructure.InstrumentDriverCore;
 using MCSPlatformCommon.Communicators;
@@ -144,7 +145,7 @@ namespace PrisaDex.PrisaDex336
         {
             // KRDG? always returns kelvin, so the reading is converted to the input's preferred
             // units. The SETP? value further down is taken as already being in those units.
-            double temperature = double.Parse(response.Dequeue());
+            double temperature = double.Parse(response.Dequeue(), CultureInfo.InvariantCulture);
             double temperatureInPreferredUnits = TemperatureUnitsExtensions.ConvertTo(TemperatureUnits.Kelvin, preferredUnits, temperature);
 
             // Each input consumes exactly two queue entries: KRDG? and then RDGST?.
@@ -187,22 +188,22 @@ namespace PrisaDex.PrisaDex336
             var heaterRange = int.Parse(response.Dequeue());
 
             // SETP
-            double setpointInPreferredUnits = double.Parse(response.Dequeue());
+            double setpointInPreferredUnits = double.Parse(response.Dequeue(), CultureInfo.InvariantCulture);
 
             // RAMP
-            double rampRate = double.Parse(response.Dequeue().Split(',')[1]);
+            double rampRate = double.Parse(response.Dequeue().Split(',')[1], CultureInfo.InvariantCulture);
 
             // RAMPST
             bool isRamping = response.Dequeue().FromScpi();
 
             // PID
             var pids = response.Dequeue().Split(',');
-            double p = double.Parse(pids[0]);
-            double i = double.Parse(pids[1]);
-            double d = double.Parse(pids[2]);
+            double p = double.Parse(pids[0], CultureInfo.InvariantCulture);
+            double i = double.Parse(pids[1], CultureInfo.InvariantCulture);
+            double d = double.Parse(pids[2], CultureInfo.InvariantCulture);
 
             // AOUT? / HTR?
-            double percent = double.Parse(response.Dequeue());
+            double percent = double.Parse(response.Dequeue(), CultureInfo.InvariantCulture);
 
             // HTRST? (not for output 3 and 4)
             HeaterStatus heaterStatus = (HeaterStatus)(IsAnalogOutput(outputChannel) ? 0 : int.Parse(response.Dequeue()));

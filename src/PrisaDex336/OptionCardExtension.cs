@@ -16,10 +16,9 @@ namespace PrisaDex.PrisaDex336
         /// <returns>PrisaDex.PrisaDex336.OptionCard enum type converted from the given string.</returns>
         public static OptionCard ToEnumOptionCard(this string optionCard)
         {
-            // Enum.TryParse is case-sensitive here, so "none" fails and only the exact member
-            // names parse. It also accepts numeric strings such as "2", including numbers that do
-            // not match any defined member.
-            if (Enum.TryParse(optionCard, out OptionCard validOptionCard))
+            // The names parse in any case, so "none" gives None. A numeric string such as "2"
+            // parses too, but only when it is the number of a defined member.
+            if (Enum.TryParse(optionCard, true, out OptionCard validOptionCard) && Enum.IsDefined(validOptionCard))
             {
                 return validOptionCard;
             }

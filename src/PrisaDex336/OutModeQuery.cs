@@ -58,6 +58,11 @@ namespace PrisaDex.PrisaDex336
                 logger.Fatal(errorMessage);
                 throw new InstrumentCommunicationException(communicator.InstrumentSignature, errorMessage, exception);
             }
+            catch (IndexOutOfRangeException exception)
+            {
+                logger.Fatal(errorMessage);
+                throw new InstrumentCommunicationException(communicator.InstrumentSignature, errorMessage, exception);
+            }
         }
 
         private OutputModeParams DoQueryOutputMode(string outputChannel)
@@ -77,7 +82,7 @@ namespace PrisaDex.PrisaDex336
                                                                            ((InputChannel)integerInputChannel).ToString();
 
             // These casts are not range-checked. A missing field throws IndexOutOfRangeException,
-            // which the handlers in QueryOutputMode do not catch.
+            // which QueryOutputMode wraps like the other parse errors.
             var outputMode = (OutputMode)int.Parse(response[0]);
             var isClosedLoopControl = response[2].FromScpi();
 

@@ -4,6 +4,7 @@ namespace PrisaDex.PrisaDex336
     using PrisaDex.MLInfrastructure.InstrumentDriverCore;
     using MCSPlatformCommon.Communicators;
     using MCSPlatformCommon.Drivers;
+    using static System.FormattableString;
 
     /// <summary>
     /// Sets up an Output object and sends the corresponding settings.
@@ -138,10 +139,10 @@ namespace PrisaDex.PrisaDex336
             selectedPower = Math.Min(selectedPower, outputRange);
             int heaterOutputUnits = (int)this.ParseOutputUnits();
 
-            // The 0 is the fixed third field. The current is sent with 3 decimals, for example
-            // "HTRSET 1,2,0,1.000,1".
+            // The 0 is the fixed third field. The current is sent with 3 decimals after a point
+            // whatever the culture, for example "HTRSET 1,2,0,1.000,1".
             string command = $"HTRSET {output.Channel},{heaterResistanceSetting},{0},";
-            command += $"{selectedPower:F3},{heaterOutputUnits}";
+            command += Invariant($"{selectedPower:F3},{heaterOutputUnits}");
 
             return command;
         }
@@ -154,7 +155,7 @@ namespace PrisaDex.PrisaDex336
 
         private string BuildManualOutputCommand(double percent)
         {
-            return $"MOUT {this.output.Channel},{percent:F3}";
+            return Invariant($"MOUT {this.output.Channel},{percent:F3}");
         }
     }
 }

@@ -3,6 +3,7 @@ namespace PrisaDex.PrisaDex336
     using PrisaDex.MLInfrastructure.InstrumentDriverCore;
     using MCSPlatformCommon.Communicators;
     using MCSPlatformCommon.Drivers;
+    using static System.FormattableString;
 
     /// <summary>
     /// Sends the command to configure the proportional, integral, and derivative parameters.
@@ -40,7 +41,7 @@ namespace PrisaDex.PrisaDex336
             this.numberRangeValidator.ThrowIfOutOfRange(i, 0d, 1000d, "i");
             this.numberRangeValidator.ThrowIfOutOfRange(d, 0d, 200d, "d");
 
-            string scpi = $"PID {outputChannel},{p:F1},{i:F1},{d:F1}";
+            string scpi = Invariant($"PID {outputChannel},{p:F1},{i:F1},{d:F1}");
 
             this.communicator.Write(scpi);
         }

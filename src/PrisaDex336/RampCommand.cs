@@ -5,6 +5,7 @@ namespace PrisaDex.PrisaDex336
     using PrisaDex.MLInfrastructure.InstrumentDriverCore;
     using MCSPlatformCommon.Communicators;
     using MCSPlatformCommon.Drivers;
+    using static System.FormattableString;
 
     /// <summary>
     /// Sends the command to configure the ramp settings.
@@ -48,15 +49,15 @@ namespace PrisaDex.PrisaDex336
         /// <param name="rampRate">The ramp rate (k/min).</param>
         public void SetRamp(string outputChannel, OnOff onOff, double rampRate = 0d)
         {
+            string scpi = GetRampCommand(outputChannel, onOff, rampRate);
+
             if (onOff == OnOff.On)
             {
-                // The rate is stored before validation, so an invalid channel adds a new key and
-                // an out-of-range rate is remembered even though the call throws. Turning ramping
-                // off leaves the stored rate as it was.
+                // The rate is stored only once the command is validated, so an invalid channel or
+                // an out-of-range rate is not remembered. Turning ramping off leaves the stored
+                // rate as it was.
                 this.currentRampRates[outputChannel] = rampRate;
             }
-
-            string scpi = GetRampCommand(outputChannel, onOff, rampRate);
 
             this.communicator.Write(scpi);
         }
@@ -91,8 +92,8 @@ namespace PrisaDex.PrisaDex336
             this.numberRangeValidator.ThrowIfOutOfRange(rampRate, 0d, 1000d, nameof(rampRate));
 
             // The OnOff value is cast to its integer for the command. The rate is sent with one
-            // decimal, so rates below 0.05 are sent as 0.0.
-            string scpi = $"RAMP {outputChannel},{(int)onOff},{rampRate:F1}";
+            // decimal after a point whatever the culture, so rates below 0.05 are sent as 0.0.
+            string scpi = Invariant($"RAMP {outputChannel},{(int)onOff},{rampRate:F1}");
 
             return scpi;
         }

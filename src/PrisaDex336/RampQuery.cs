@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using MCSPlatformCommon.Communicators;
 using MCSPlatformCommon.Drivers;
 using PrisaDex.MLInfrastructure.Enums;
@@ -71,7 +72,7 @@ namespace PrisaDex.PrisaDex336
             // per minute.
             var response = communicator.Query(command).Split(',');
             OnOff isOn = response[0].FromScpi() ? OnOff.On : OnOff.Off;
-            double degreeKelvinPerMinute = double.Parse(response[1]);
+            double degreeKelvinPerMinute = double.Parse(response[1], CultureInfo.InvariantCulture);
 
             return new Ramp
             {

@@ -2,6 +2,7 @@ namespace PrisaDex.PrisaDex336
 {
     using MCSPlatformCommon.Communicators;
     using MCSPlatformCommon.Drivers;
+    using static System.FormattableString;
 
     /// <summary>
     /// Sends the command to config the device for PID control.
@@ -29,11 +30,11 @@ namespace PrisaDex.PrisaDex336
         /// <param name="setpointInPreferredUnits">The setpoint.  The units are determined by the device, but can in general be Celcius or Kelvin.</param>
         public void SetSetpoint(string outputChannel, double setpointInPreferredUnits)
         {
-            // The setpoint itself is not range-checked. It is sent with 3 decimals, in the units
-            // the device currently uses for that loop.
+            // The setpoint itself is not range-checked. It is sent with 3 decimals after a point
+            // whatever the culture, in the units the device currently uses for that loop.
             this.outputChannelValidator.ThrowIfInvalid(outputChannel);
 
-            string scpi = $"SETP {outputChannel},{setpointInPreferredUnits:F3}";
+            string scpi = Invariant($"SETP {outputChannel},{setpointInPreferredUnits:F3}");
 
             this.communicator.Write(scpi);
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using PrisaDex.MLInfrastructure.InstrumentDriverCore;
 using MCSPlatformCommon.Communicators;
 
@@ -58,9 +59,9 @@ namespace PrisaDex.PrisaDex336
             string queryCommand = "SETP? " + outputChannel;
             string queryResponse = communicator.Query(queryCommand);
 
-            // Uses the current culture, so a reply such as "1.5" depends on the decimal separator
-            // of the machine.
-            return double.Parse(queryResponse);
+            // The instrument always replies with a decimal point, so the reply is read in the
+            // invariant culture whatever the machine's culture.
+            return double.Parse(queryResponse, CultureInfo.InvariantCulture);
         }
     }
 }

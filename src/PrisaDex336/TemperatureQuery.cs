@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using PrisaDex.MLInfrastructure.Enums;
 using PrisaDex.MLInfrastructure.InstrumentDriverCore;
 using MCSPlatformCommon.Communicators;
@@ -61,9 +62,9 @@ namespace PrisaDex.PrisaDex336
             var queryCommand = "KRDG? " + inputChannel;
             var queryResponse = communicator.Query(queryCommand);
 
-            // Parsing uses the current culture, so the decimal separator the machine expects
-            // decides whether a reply parses.
-            var temperatureReading = double.Parse(queryResponse);
+            // The reply has a decimal point, so it is read in the invariant culture whatever the
+            // machine's culture.
+            var temperatureReading = double.Parse(queryResponse, CultureInfo.InvariantCulture);
             // Converts from kelvin; asking for kelvin returns the reading as it came in.
             return ReadingUnits.ConvertTo(preferredUnits, temperatureReading);
         }

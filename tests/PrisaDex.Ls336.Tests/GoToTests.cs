@@ -4,6 +4,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using MCSPlatformCommon.Drivers;
 using PrisaDex.MLInfrastructure;
+using PrisaDex.MLInfrastructure.Enums;
+using PrisaDex.MLInfrastructure.InstrumentDriverCore;
+using PrisaDex.PrisaDex336;
 using Xunit;
 
 namespace PrisaDex.Ls336.Tests
@@ -204,6 +207,21 @@ namespace PrisaDex.Ls336.Tests
 
             driver.Stop();
             Assert.Equal(TemperatureControlState.Settled, driver.ControlState);
+        }
+
+        [Fact]
+        public void ARefusedRampIsNotRestoredWithTheLastRampRates()
+        {
+            using var test = new TestDriver();
+            var rampCommand = new RampCommand(test.Driver.Communicator, new OutputChannelValidator(new Logger(null)), new NumberRangeValidator());
+            rampCommand.SetRamp("3", OnOff.On, 5);
+            Assert.Throws<ArgumentOutOfRangeException>(() => rampCommand.SetRamp("4", OnOff.On, 2000));
+            Assert.Throws<ArgumentOutOfRangeException>(() => rampCommand.SetRamp("5", OnOff.On, 1));
+            test.Driver.Write("RAMP 3,0,0");
+
+            rampCommand.TurnOnRampWithLastRampRates();
+
+            Assert.Equal("1,+5.0;0,+0.0", test.Driver.Query("RAMP? 3;RAMP? 4"));
         }
     }
 }

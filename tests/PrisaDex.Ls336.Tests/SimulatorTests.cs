@@ -1,6 +1,9 @@
 using System.Diagnostics;
 using System.Globalization;
 using System.Threading;
+using PrisaDex.MLInfrastructure.Enums;
+using PrisaDex.MLInfrastructure.InstrumentDriverCore;
+using PrisaDex.PrisaDex336;
 using Xunit;
 
 namespace PrisaDex.Ls336.Tests
@@ -54,6 +57,35 @@ namespace PrisaDex.Ls336.Tests
 
             Assert.Equal("000", test.Driver.Query("RDGST? C"));
             Assert.True(SpinWait.SpinUntil(() => test.Driver.Query("RDGST? C") == "128", 6000));
+        }
+
+        [Fact]
+        public void NumbersGoAndComeWithADecimalPointUnderACommaDecimalCulture()
+        {
+            using var test = new TestDriver();
+            var communicator = test.Driver.Communicator;
+            var logger = new Logger(null);
+            var outputs = new OutputChannelValidator(logger);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(",", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
+                new SetpointCommand(communicator, outputs).SetSetpoint("3", 301.25);
+                new PidCommand(communicator, outputs, new NumberRangeValidator()).SetPid("3", 12.5, 3.5, 1.5);
+                new RampCommand(communicator, outputs, new NumberRangeValidator()).SetRamp("3", OnOff.On, 2.5);
+                new OutputInitializer(communicator, outputs, new NumberRangeValidator(), logger)
+                    .Initialize(new Output { Channel = "1", HeaterPower = 25, HeaterResistance = 50, OutputUnits = "Current" });
+                Assert.Equal("+301.250;+12.5,+3.5,+1.5;1,+2.5;2,0,+0.707,1", test.Driver.Query("SETP? 3;PID? 3;RAMP? 3;HTRSET? 1"));
+
+                Assert.Equal(301.25, new SetpointQuery(communicator, outputs, logger).QuerySetpoint("3"));
+                Assert.Equal(2.5, new RampQuery(communicator, outputs, logger).QueryRamp("3").DegreePerMinute);
+                Assert.InRange(new TemperatureQuery(communicator, new InputChannelValidator(OptionCard.None, logger), logger).QueryTemperature("B", TemperatureUnits.Kelvin), 290, 300);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -1,8 +1,10 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using Ls336Host;
 using MCSPlatformCommon.Communicators;
 using MCSPlatformCommon.Drivers;
+using PrisaDex.PrisaDex336;
 using PrisaDex.Services;
 using Prism.Ioc;
 using Xunit;
@@ -48,6 +50,14 @@ namespace PrisaDex.Ls336.Tests
             ((Ls336Settings) test.Driver.Settings).OptionCard = "1";
 
             Assert.Throws<InvalidInstrumentConfigurationException>(() => test.Driver.Connected = true);
+        }
+
+        [Fact]
+        public void AnOptionCardNameParsesInAnyCaseAndAnUndefinedNumberIsRejected()
+        {
+            Assert.Equal(OptionCard.None, "none".ToEnumOptionCard());
+            Assert.Equal(OptionCard.Scanner, "scanner".ToEnumOptionCard());
+            Assert.Throws<InvalidEnumArgumentException>(() => "7".ToEnumOptionCard());
         }
 
         [Fact]

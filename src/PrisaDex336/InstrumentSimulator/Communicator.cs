@@ -81,8 +81,9 @@ namespace PrisaDex.PrisaDex336.InstrumentSimulator
         {
             lock (lockObject)
             {
-                // Disconnect leaves InterfaceSettings set, so the signature is still reported
-                // after this.
+                // Clearing InterfaceSettings marks the link disconnected, so the signature and
+                // resource read empty after this.
+                InterfaceSettings = null;
                 responseBuffer.Dispose();
             }
         }

@@ -37,9 +37,8 @@ namespace PrisaDex.PrisaDex336.InstrumentSimulator
             {
                 return true;
             }
-            // SecondsToHeaterError is not compared, so two outputs that differ only in that value
-            // count as equal.
-            return Percent == other.Percent && HeaterStatus == other.HeaterStatus && SecondsToAbruptlyTurnOffHeater == other.SecondsToAbruptlyTurnOffHeater;
+            return Percent == other.Percent && HeaterStatus == other.HeaterStatus && SecondsToAbruptlyTurnOffHeater == other.SecondsToAbruptlyTurnOffHeater
+                   && SecondsToHeaterError == other.SecondsToHeaterError;
         }
 
         public override bool Equals(object obj)
@@ -63,6 +62,7 @@ namespace PrisaDex.PrisaDex336.InstrumentSimulator
                 var hashCode = Percent;
                 hashCode = (hashCode * 397) ^ (int) HeaterStatus;
                 hashCode = (hashCode * 397) ^ SecondsToAbruptlyTurnOffHeater;
+                hashCode = (hashCode * 397) ^ SecondsToHeaterError;
                 return hashCode;
             }
         }

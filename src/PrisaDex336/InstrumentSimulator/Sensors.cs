@@ -61,11 +61,17 @@ namespace PrisaDex.PrisaDex336.InstrumentSimulator
         }
 
         /// <summary>
-        /// Uses the reference hash, so maps that are equal by content can hash differently.
+        /// Built from the keys and Sensor values Equals compares, in any order, so maps that are
+        /// equal by content hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            var hashCode = Count;
+            foreach (var item in this)
+            {
+                hashCode ^= item.Key.GetHashCode() ^ (item.Value?.GetHashCode() ?? 0);
+            }
+            return hashCode;
         }
     }
 }
