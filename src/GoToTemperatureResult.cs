@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using PrisaDex.DomainControllers;
 using PrisaDex.MLInfrastructure.Enums;
@@ -59,19 +60,19 @@ namespace PrisaDex
         public override string ToString()
         {
             // The folder and extension are dropped, e.g. "cfg/Fast.json" becomes "Fast". Durations
-            // are minutes to two decimals, e.g. 90 seconds writes 1.50. Dates use the current
-            // culture's general format. Nothing is quoted, so a file name must not contain a
+            // are minutes to two decimals, e.g. 90 seconds writes 1.50, and numbers have a decimal
+            // point whatever the culture. Dates use the current culture's general format. Nothing is quoted, so a file name must not contain a
             // comma.
             return string.Empty +
                    Path.GetFileNameWithoutExtension(ConfigurationFilename) + Delimiter +
                    StartDateTime.ToString("G") + Delimiter +
                    FinishDateTime.ToString("G") + Delimiter +
-                   EstimatedDuration.TotalMinutes.ToString("F2") + Delimiter +
-                   ActualDuration.TotalMinutes.ToString("F2") + Delimiter +
-                   PreferredUnits.ConvertTo(TemperatureUnits.Kelvin, StartSetpointInPreferredUnits) + Delimiter +
-                   PreferredUnits.ConvertTo(TemperatureUnits.Kelvin, StartTemperatureInPreferredUnits) + Delimiter +
-                   PreferredUnits.ConvertTo(TemperatureUnits.Kelvin, FinishSetpointInPreferredUnits) + Delimiter +
-                   PreferredUnits.ConvertTo(TemperatureUnits.Kelvin, FinishTemperatureInPreferredUnits) + Delimiter +
+                   EstimatedDuration.TotalMinutes.ToString("F2", CultureInfo.InvariantCulture) + Delimiter +
+                   ActualDuration.TotalMinutes.ToString("F2", CultureInfo.InvariantCulture) + Delimiter +
+                   PreferredUnits.ConvertTo(TemperatureUnits.Kelvin, StartSetpointInPreferredUnits).ToString(CultureInfo.InvariantCulture) + Delimiter +
+                   PreferredUnits.ConvertTo(TemperatureUnits.Kelvin, StartTemperatureInPreferredUnits).ToString(CultureInfo.InvariantCulture) + Delimiter +
+                   PreferredUnits.ConvertTo(TemperatureUnits.Kelvin, FinishSetpointInPreferredUnits).ToString(CultureInfo.InvariantCulture) + Delimiter +
+                   PreferredUnits.ConvertTo(TemperatureUnits.Kelvin, FinishTemperatureInPreferredUnits).ToString(CultureInfo.InvariantCulture) + Delimiter +
                    SettleCriteria + Delimiter +
                    IsTimeout + Delimiter +
                    IsAborted;

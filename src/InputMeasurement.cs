@@ -22,7 +22,7 @@ namespace PrisaDex
 
         public override string ToString()
         {
-            return $"{TemperatureInPreferredUnits:F3},{Status},{DriftPerMinute:F3}";
+            return System.FormattableString.Invariant($"{TemperatureInPreferredUnits:F3},{Status},{DriftPerMinute:F3}");
         }
     }
 }

@@ -377,18 +377,17 @@ namespace PrisaDex
             CancellationToken cancellationToken,
             bool isDataAcquisitionInProgress = false)
         {
-            // Loops are started before the token is registered, so a token already canceled stops
-            // the loop right after it starts.
-            StartLoops(targetInPreferredUnits, rampMode, rampRateInDegreesPerMinute, isDataAcquisitionInProgress);
-            cancellationTokenRegistration = cancellationToken.Register(Canceled);
-
+            // Cleared and made before the loops start, so a fault raised while starting sets the
+            // event and is thrown below.
+            exception = null;
             manualResetEventSlim = new ManualResetEventSlim();
 
             try
             {
-                // Cleared after StartLoops, so a fault raised while starting is lost and the call
-                // waits for the next event.
-                exception = null;
+                // Loops are started before the token is registered, so a token already canceled
+                // stops the loop right after it starts.
+                StartLoops(targetInPreferredUnits, rampMode, rampRateInDegreesPerMinute, isDataAcquisitionInProgress);
+                cancellationTokenRegistration = cancellationToken.Register(Canceled);
 
                 // Returns when FinishGoToTask sets the event; throws OperationCanceledException
                 // when the token is canceled.
@@ -419,15 +418,16 @@ namespace PrisaDex
             double rampRateInDegreesPerMinute,
             CancellationToken cancellationToken)
         {
-            // Cleared before starting, unlike the blocking path.
+            // Cleared and made before starting, so a fault raised while starting, or a token
+            // already canceled, completes the task.
             exception = null;
+            taskCompletionSource = new TaskCompletionSource<GoToTemperatureResult>();
+            var task = taskCompletionSource.Task;
 
             StartLoops(temperatureInPreferredUnits, rampMode, rampRateInDegreesPerMinute, false);
             cancellationTokenRegistration = cancellationToken.Register(Canceled);
 
-            taskCompletionSource = new TaskCompletionSource<GoToTemperatureResult>();
-
-            return taskCompletionSource.Task;
+            return task;
         }
 
         private void PrepareForLoggingControlResult(double temperatureInPreferredUnits, TemperatureRampMode rampMode, double rampRateInDegreesPerMinute)
@@ -534,22 +534,25 @@ namespace PrisaDex
 
         /// <summary>
         /// Serves both paths: sets the blocking event if any and completes the async task once,
-        /// clearing it so a later event cannot complete it again.
+        /// clearing it first so a later event cannot complete it again and a go-to that the
+        /// completed caller starts at once keeps its own task.
         /// </summary>
         private void FinishGoToTask()
         {
             manualResetEventSlim?.Set();
 
+            var task = taskCompletionSource;
+            taskCompletionSource = null;
+
+            // A task already canceled on the token's thread is left as it is.
             if (exception != null)
             {
-                taskCompletionSource?.SetException(exception);
+                task?.TrySetException(exception);
             }
             else
             {
-                taskCompletionSource?.SetResult(goToTemperatureResult);
+                task?.TrySetResult(goToTemperatureResult);
             }
-
-            taskCompletionSource = null;
 
             DisposeCancellationTokenRegistration();
         }

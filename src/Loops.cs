@@ -69,8 +69,8 @@ namespace PrisaDex
 
         public override int GetHashCode()
         {
-            // Reference-based hash, so two equal collections can hash differently.
-            return base.GetHashCode();
+            // Equal collections hold the same number of loops, so the count hashes alike for them.
+            return Count;
         }
     }
 }

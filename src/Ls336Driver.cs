@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -545,9 +546,8 @@ namespace PrisaDex
         {
             ThrowIfNotConnected();
             this.ThrowIfSensorNameNotValid(sensorName);
-            // The reply is parsed with the current culture; the response text must use the
-            // culture's decimal separator.
-            return double.Parse(Query("SRDG? " + sensorName));
+            // The instrument replies with a decimal point whatever the machine's culture.
+            return double.Parse(Query("SRDG? " + sensorName), CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -1126,10 +1126,9 @@ namespace PrisaDex
             CancellationToken cancellationToken)
         {
             ThrowOnceIfException();
-            // In this path the ramp rate is checked even though Fast mode is used, so a rate
-            // outside 0 to 100 is rejected here although it would be ignored.
+            // The setpoint ramps at the given rate, so a rate outside 0 to 100 is rejected.
             ThrowIfRampRateOutOfRange(rampRateInDegreesPerMinute);
-            return GoToTemperature(temperatureInPreferredUnits, TemperatureRampMode.Fast, rampRateInDegreesPerMinute,
+            return GoToTemperature(temperatureInPreferredUnits, TemperatureRampMode.Uniform, rampRateInDegreesPerMinute,
                 cancellationToken);
         }
 
@@ -1713,9 +1712,12 @@ namespace PrisaDex
 
             if (disposing)
             {
-                // Unhooking needs loopController and monitor. After Disconnect both are null, so
-                // disposing a disconnected driver would throw here.
-                UnhookEvents();
+                // Unhooking needs loopController and monitor. After Disconnect both are null and
+                // the events are already unhooked.
+                if (monitor != null)
+                {
+                    UnhookEvents();
+                }
                 logger.Info("Temperature controller driver is disposed.");
                 disposed = true;
             }

@@ -259,6 +259,7 @@ namespace PrisaDex
             returnVal.SelectedConfiguration = this.SelectedConfiguration;
             returnVal.InstrumentName = this.InstrumentName;
             returnVal.OptionCard = this.OptionCard;
+            returnVal.ShowAllOffButton = this.ShowAllOffButton;
             returnVal.ForceReset = this.ForceReset;
             returnVal.Log4NetLoggerName = this.Log4NetLoggerName;
             returnVal.Log4NetCommunicationLoggerName = this.Log4NetCommunicationLoggerName;
@@ -316,6 +317,7 @@ namespace PrisaDex
                 & this.SelectedConfiguration == other.SelectedConfiguration
                 & this.InstrumentName == other.InstrumentName
                 & this.OptionCard == other.OptionCard
+                & this.ShowAllOffButton == other.ShowAllOffButton
                 & this.ForceReset == other.ForceReset
                 & this.Log4NetLoggerName == other.Log4NetLoggerName
                 & this.Log4NetCommunicationLoggerName == other.Log4NetCommunicationLoggerName
@@ -1080,16 +1082,16 @@ namespace PrisaDex
         }
 
         /// <summary>
-        /// DataContractSerializer does not run constructors, so Loops and Inputs here are whatever
-        /// the serializer left; clearing them stops entries from being merged with the loaded ones.
-        /// If a field is still null at this point, the call throws before OnDeserialized can
-        /// replace it.
+        /// A serializer that runs the constructor leaves its default Loops and Inputs here;
+        /// clearing them stops entries from being merged with the loaded ones.
+        /// DataContractSerializer does not run constructors, so both are still null and are left
+        /// for the loaded members or OnDeserialized to set.
         /// </summary>
         [OnDeserializing]
         private void OnDeserializing(StreamingContext c)
         {
-            this.Loops.Clear();
-            this.Inputs.Clear();
+            this.Loops?.Clear();
+            this.Inputs?.Clear();
         }
 
         [OnDeserialized]

@@ -38,12 +38,9 @@ namespace PrisaDex
 
         public override string ToString()
         {
-           // Setpoint uses 3 decimals, output 2, and ramp rate and P, I, D 1 each. Rows are
-           // comma-separated to match HeaderText.
-           return $"{SetpointInPreferredUnits:F3}," +
-                   $"{OutputPercent:F2}," +
-                   $"{HeaterStatus}," +
-                   $"{HeaterRange},{RampRate:F1},{IsSetpointRamping},{P:F1},{I:F1},{D:F1}";
+           // Setpoint uses 3 decimals, output 2, and ramp rate and P, I, D 1 each, after a point
+           // whatever the culture. Rows are comma-separated to match HeaderText.
+           return System.FormattableString.Invariant($"{SetpointInPreferredUnits:F3},{OutputPercent:F2},{HeaterStatus},{HeaterRange},{RampRate:F1},{IsSetpointRamping},{P:F1},{I:F1},{D:F1}");
         }
     }
 }

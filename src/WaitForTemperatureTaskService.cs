@@ -45,17 +45,19 @@ namespace PrisaDex
 
             this.progressCallBack = progress;
 
-            // A token that is already cancelled runs Canceled at once, before the task source
-            // exists; the null check covers that case.
-            cancellationToken.Register(Canceled);
-
             this.taskCompletionSource = new TaskCompletionSource<double>();
+            var task = taskCompletionSource.Task;
 
             isFirstEstimate = true;
-            // The handler is subscribed last, after all the state it reads has been initialised.
+            // The handler is subscribed after all the state it reads has been initialised.
             monitor.TemperatureMeasurementsUpdated += Monitor_TemperatureMeasurementsUpdated;
 
-            return taskCompletionSource.Task;
+            // Registered last: a token that is already cancelled runs Canceled at once, which
+            // cancels the task and removes the handler. Stop disposes the registration, so an
+            // earlier wait's token cannot cancel a later wait.
+            cancellationTokenRegistration = cancellationToken.Register(Canceled);
+
+            return task;
         }
 
         #endregion
@@ -66,6 +68,7 @@ namespace PrisaDex
         {
             // remove the handler when the wait is over
             monitor.TemperatureMeasurementsUpdated -= Monitor_TemperatureMeasurementsUpdated;
+            cancellationTokenRegistration.Dispose();
         }
 
         private void Canceled()
@@ -85,9 +88,9 @@ namespace PrisaDex
             var currentValue = inputMeasurement.TemperatureInPreferredUnits;
             if (min <= currentValue && currentValue <= max)
             {
-                // SetResult would throw on a second in-range reading that arrives before Stop
-                // takes effect, or after cancellation.
-                taskCompletionSource.SetResult(currentValue);
+                // TrySetResult leaves alone a task already completed by an earlier in-range reading
+                // or by cancellation.
+                taskCompletionSource.TrySetResult(currentValue);
 
                 Stop();
             }
@@ -118,8 +121,9 @@ namespace PrisaDex
                 (!lessThanMin && inputMeasurement.DriftPerMinute < 0)) && minutes < TimeSpan.MaxValue.TotalMinutes)
             {
                 // For example, 30 degrees remaining at 2 degrees per minute gives 15 minutes,
-                // shown as "00:15:00"; intervals of 24 hours or more wrap in the hh field.
-                estimate = $@"{TimeSpan.FromMinutes(minutes):hh\:mm\:ss}";
+                // shown as "00:15:00"; 24 hours or more stay in the hours, as "30:00:00".
+                var time = TimeSpan.FromMinutes(minutes);
+                estimate = $@"{(int)time.TotalHours:00}:{time:mm\:ss}";
             }
             progressCallBack?.Report(new ProgressEventArgs(goal, initial, lastCurrentValue, estimate));
         }
@@ -131,6 +135,7 @@ namespace PrisaDex
         private readonly string sampleLoop;
 
         private TaskCompletionSource<double> taskCompletionSource;
+        private CancellationTokenRegistration cancellationTokenRegistration;
 
         private double min;
         private double max;

@@ -66,9 +66,8 @@ namespace PrisaDex.DomainControllers
             SetCurrentDomain(currentDomainSetpoint);
 
             var heaterDomain = DomainTable.GetDomain(currentDomainSetpoint);
-            // Always sets the normal range at ramp start, even in fast mode; the fast range is
-            // applied only when the loop moves into a new domain.
-            rangeCommand.SetOutputRange(outputChannel, heaterDomain.HeaterRange);
+            // A fast ramp starts on the domain's fast mode range, a normal one on its own range.
+            rangeCommand.SetOutputRange(outputChannel, rampMode == TemperatureRampMode.Fast ? heaterDomain.FastModeHeaterRange : heaterDomain.HeaterRange);
         }
 
         protected override void TemperatureMeasurementsUpdating(TemperatureControllerMeasurement temperatureControllerMeasurement)

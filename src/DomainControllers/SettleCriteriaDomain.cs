@@ -42,14 +42,13 @@ namespace PrisaDex.DomainControllers
         public static string HeaderText => "Upper Bound[K]," + "Wait time[s]," + "Fastmode wait time[s]," + "±Settle band[deg.]," + "Drift[deg./min]," + "Fast mode drift," + "Timeout[min]";
 
         /// <summary>
-        /// The number format follows the current culture, and a culture that uses a comma decimal
-        /// separator breaks the columns.
+        /// Numbers are written with a decimal point whatever the culture, so a comma always
+        /// separates columns.
         /// </summary>
         public override string ToString()
         {
-            return this.UpperBoundary + "," + this.WaitTimeInSeconds + "," + this.FastModeWaitTimeInSeconds + ","
-                   + this.PlusMinusSettleBandDegrees + ","
-                   + this.DriftPerMinute + "," + this.FastModeDriftPerMinute + "," + this.TimeoutInMinutes;
+            return FormattableString.Invariant(
+                $"{this.UpperBoundary},{this.WaitTimeInSeconds},{this.FastModeWaitTimeInSeconds},{this.PlusMinusSettleBandDegrees},{this.DriftPerMinute},{this.FastModeDriftPerMinute},{this.TimeoutInMinutes}");
         }
 
         public SettleCriteriaDomain Copy()

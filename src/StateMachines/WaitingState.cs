@@ -65,10 +65,12 @@ namespace PrisaDex.StateMachines
             // it is null.
             if (stateTransition.PreviousState == TemperatureControlState.Paused)
             {
-                // The stopwatch is never restarted or stopped here, so the time spent paused also
-                // counts as elapsed.
-                var wait = this.waitTimeInSeconds - this.waitTimerStopwatch.Elapsed.TotalSeconds;
-                this.waitTimeInSeconds = Math.Max(wait, WaitingState.MinimumWaitTimeInSeconds);
+                // The stopwatch runs on from the first entry, and the time spent paused also
+                // counts as elapsed; what is left is added to the elapsed time, so the ticks,
+                // which read the same stopwatch, do not count it twice.
+                var elapsed = this.waitTimerStopwatch.Elapsed.TotalSeconds;
+                var wait = this.waitTimeInSeconds - elapsed;
+                this.waitTimeInSeconds = elapsed + Math.Max(wait, WaitingState.MinimumWaitTimeInSeconds);
             }
             else
             {
@@ -111,7 +113,7 @@ namespace PrisaDex.StateMachines
         {
             this.timerScheduler.StopTimer();
             this.isStopped = true;
-            this.StateController.GoToNextState(new StateTransition(TemperatureControlState.Paused, TemperatureControlState.Settled));
+            this.StateController.GoToNextState(new StateTransition(TemperatureControlState.Waiting, TemperatureControlState.Settled));
         }
 
         protected override void Dispose(bool disposing)

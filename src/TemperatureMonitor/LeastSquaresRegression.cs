@@ -41,17 +41,17 @@ namespace PrisaDex.TemperatureMonitor
             double oldestTemperature = 0.0;
             double oldestCrossProduct = 0.0;
 
-            // At most one reading is evicted per call, so after a long gap the window can still
-            // span more than driftMeasurementSeconds.
-            if (ExceedsMeasurementPeriod(newReading))
+            // Every reading older than driftMeasurementSeconds is evicted, so after a long gap
+            // the window starts again from the new reading.
+            while (ExceedsMeasurementPeriod(newReading))
             {
-                // When nothing is evicted the oldest values stay zero, so the subtractions below
-                // leave the sums unchanged.
+                // The evicted values are added up; when nothing is evicted they stay zero, so the
+                // subtractions below leave the sums unchanged.
                 inputReadings.Dequeue();
-                oldestTimestamp = timestamps.Dequeue();
-                oldestTimestampSquared = timestampsSquared.Dequeue();
-                oldestTemperature = temperatures.Dequeue();
-                oldestCrossProduct = crossProducts.Dequeue();
+                oldestTimestamp += timestamps.Dequeue();
+                oldestTimestampSquared += timestampsSquared.Dequeue();
+                oldestTemperature += temperatures.Dequeue();
+                oldestCrossProduct += crossProducts.Dequeue();
             }
 
             inputReadings.Enqueue(newReading);

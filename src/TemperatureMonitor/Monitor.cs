@@ -66,6 +66,7 @@ namespace PrisaDex.TemperatureMonitor
             // Clearing the flag first makes any tick already in flight return without querying.
             isRunning = false;
             timerScheduler.TimerElapsed -= TimerScheduler_TimerElapsed;
+            timerScheduler.TaskCompleted -= TimerScheduler_TaskCompleted;
             timerScheduler.Stop();
             // Waits up to one interval for a running Execute to signal completion before
             // returning.
@@ -140,10 +141,17 @@ namespace PrisaDex.TemperatureMonitor
                     return;
                 }
 
-                // Reset before Execute and Set after lets Stop wait for a tick in progress.
+                // Reset before Execute and Set after, even when it throws, lets Stop wait for a
+                // tick in progress.
                 manualResetEventSlim.Reset();
-                Execute();
-                manualResetEventSlim.Set();
+                try
+                {
+                    Execute();
+                }
+                finally
+                {
+                    manualResetEventSlim.Set();
+                }
             }
             catch (InstrumentCommunicationException ex)
             {
@@ -168,11 +176,13 @@ namespace PrisaDex.TemperatureMonitor
             driftUpdater.UpdateDrift(newMeasurement);
             OnTemperatureMeasurementsUpdating(new TemperatureControllerMeasurementEventArgs(newMeasurement));
 
-            // The header is logged once on the first stored measurement.
+            // The header is logged once on the first stored measurement; one that already carries
+            // user measurements needs no second header.
             if (latestMeasurement == null)
             {
                 TemperatureLogger.HeaderText = newMeasurement.HeaderText;
                 temperatureLogger.Log(TemperatureLogger.HeaderText);
+                isFirstUserMeasurement = newMeasurement.UserMeasurement == null;
             }
 
             // The header is logged again once user measurements appear, since the header text is

@@ -22,11 +22,17 @@ namespace PrisaDex.TemperatureMonitor
         public void Start(int intervalMilliseconds)
         {
             timeoutMilliseconds = intervalMilliseconds;
-            // Start replaces any earlier token source and wait handle, disposing the previous
-            // ones.
-            CreateNewCancellationTokenSource();
-            CreateNewManualResetEventSlim();
-            Task.Factory.StartNew(DoStart, cancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default)
+            // Start cancels any earlier loop, then replaces the token source and wait handle under
+            // the loop's lock, disposing the previous ones. Each loop waits on its own token, so
+            // an earlier loop ends instead of ticking on the new ones.
+            cancellationTokenSource?.Cancel();
+            lock (lockObject)
+            {
+                CreateNewCancellationTokenSource();
+                CreateNewManualResetEventSlim();
+            }
+            var token = cancellationTokenSource.Token;
+            Task.Factory.StartNew(() => DoStart(token), token, TaskCreationOptions.LongRunning, TaskScheduler.Default)
                 .ContinueWith(TaskFinished, TaskScheduler.Default);
         }
 
@@ -71,7 +77,7 @@ namespace PrisaDex.TemperatureMonitor
             TaskCompleted?.Invoke(this, e);
         }
 
-        private void DoStart()
+        private void DoStart(CancellationToken token)
         {
             while (true)
             {
@@ -82,7 +88,7 @@ namespace PrisaDex.TemperatureMonitor
                     {
                         // The wait handle is never set, so this waits the full interval;
                         // cancellation throws here and ends the task as cancelled.
-                        manualResetEventSlim.Wait(timeoutMilliseconds, cancellationTokenSource.Token);
+                        manualResetEventSlim.Wait(timeoutMilliseconds, token);
                         OnTimerElapsed();
                     }
                     else

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using MCSPlatformCommon.Drivers;
@@ -53,6 +54,28 @@ namespace PrisaDex.Ls336.Tests
             Assert.Equal("1;3", driver.Query("RANGE? 1;RANGE? 2"));
             Assert.Equal("+0.0,+2.0,+20.0", driver.Query("PID? 1"));
             Assert.Equal(308, driver.ReadSetpoint("ControlLoop").Value);
+        }
+
+        [Fact]
+        public void AFastRampStartsOnTheFastModeHeaterRangeAndARateGivenAloneRampsUniformly()
+        {
+            // No reading comes in the first five seconds after connect to change a range.
+            using var test = new TestDriver(settings =>
+            {
+                settings.MonitorIntervalMilliseconds = 5000;
+                return settings;
+            });
+            var driver = test.Driver;
+
+            // Below 300 K the sample loop's table gives range 0, and 3 in fast mode.
+            _ = driver.GoToSetpointAsync(298, CancellationToken.None);
+            Assert.Equal("3", driver.Query("RANGE? 1"));
+
+            using var cancel = new CancellationTokenSource();
+            var going = Task.Run(() => driver.GoToTemperature(330, 7, cancel.Token));
+            WaitFor(() => driver.Query("RAMP? 1") == "1,+7.0");
+            cancel.Cancel();
+            Assert.ThrowsAny<OperationCanceledException>(() => going.GetAwaiter().GetResult());
         }
 
         [Theory]
@@ -150,6 +173,11 @@ namespace PrisaDex.Ls336.Tests
             Assert.Equal(290, driver.ReadSetpoint("SampleLoop").Value);
             var result = await driver.GoToTemperatureAsync(292, TemperatureRampMode.Uniform, 60, CancellationToken.None);
             Assert.Equal(292, result.FinishTemperatureInPreferredUnits, 0);
+
+            // A token already canceled cancels the task.
+            using var canceled = new CancellationTokenSource();
+            canceled.Cancel();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => driver.GoToTemperatureAsync(295, TemperatureRampMode.Uniform, 60, canceled.Token).WaitAsync(TimeSpan.FromSeconds(10)));
         }
 
         [Fact]
@@ -185,6 +213,11 @@ namespace PrisaDex.Ls336.Tests
             Assert.InRange(temperature, 298, 300);
             Assert.InRange(await driver.WaitUntilTemperatureFallsWithinRangeAsync(299, 301, null, CancellationToken.None), 299, 301);
             Assert.InRange(await driver.WaitUntilTemperatureFallsBelowAsync(301, CancellationToken.None), 299, 301);
+
+            // A token already canceled cancels the wait.
+            using var canceled = new CancellationTokenSource();
+            canceled.Cancel();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => driver.WaitUntilTemperatureRisesAboveAsync(400, canceled.Token).WaitAsync(TimeSpan.FromSeconds(10)));
         }
 
         [Fact]
@@ -207,6 +240,32 @@ namespace PrisaDex.Ls336.Tests
 
             driver.Stop();
             Assert.Equal(TemperatureControlState.Settled, driver.ControlState);
+        }
+
+        [Fact]
+        public void AWaitResumedAfterAPauseWaitsOnlyForWhatIsLeft()
+        {
+            using var test = new TestDriver(settings =>
+            {
+                TestDriver.QuickSettle(settings);
+                foreach (var loop in settings.Loops.Values)
+                {
+                    loop.SettleCriteriaDomainTable[0].WaitTimeInSeconds = 6;
+                }
+                return settings;
+            });
+            var driver = test.Driver;
+            var states = RecordStates(driver);
+
+            // Two of the six seconds pass before the pause; four are left after it.
+            driver.GoToSetpoint(296, TemperatureRampMode.Uniform, 60, CancellationToken.None);
+            Thread.Sleep(2000);
+            driver.Pause();
+            driver.Resume();
+            var resumed = Stopwatch.StartNew();
+
+            WaitFor(() => { lock (states) return states.Contains(TemperatureControlState.Settling); });
+            Assert.InRange(resumed.Elapsed.TotalSeconds, 3, 6);
         }
 
         [Fact]

@@ -37,9 +37,14 @@ namespace PrisaDex.Ls336.Tests
         public void CopyIsEqualAndIndependent()
         {
             var settings = new Ls336Settings().CreateDefaultHms8400CcrSettings();
+            settings.ShowAllOffButton = false;
             var copy = (Ls336Settings) settings.Copy();
 
             Assert.Equal(settings, copy);
+            Assert.False(copy.ShowAllOffButton);
+            copy.ShowAllOffButton = true;
+            Assert.NotEqual(settings, copy);
+            copy.ShowAllOffButton = false;
             copy.Loops.First().Value.PidDomainTable.First().P += 1;
             Assert.NotEqual(settings, copy);
         }

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Globalization;
 using System.Threading;
+using PrisaDex.DomainControllers;
 using PrisaDex.MLInfrastructure.Enums;
 using PrisaDex.MLInfrastructure.InstrumentDriverCore;
 using PrisaDex.PrisaDex336;
@@ -81,6 +82,12 @@ namespace PrisaDex.Ls336.Tests
                 Assert.Equal(301.25, new SetpointQuery(communicator, outputs, logger).QuerySetpoint("3"));
                 Assert.Equal(2.5, new RampQuery(communicator, outputs, logger).QueryRamp("3").DegreePerMinute);
                 Assert.InRange(new TemperatureQuery(communicator, new InputChannelValidator(OptionCard.None, logger), logger).QueryTemperature("B", TemperatureUnits.Kelvin), 290, 300);
+                Assert.Equal(double.Parse(test.Driver.Query("SRDG? A"), CultureInfo.InvariantCulture), test.Driver.GetTemperatureInSensorUnits("A"));
+
+                // The rows of the logs keep their columns.
+                var domain = new SettleCriteriaDomain {UpperBoundary = 300.5, WaitTimeInSeconds = 1.5, PlusMinusSettleBandDegrees = 0.5, DriftPerMinute = 0.25};
+                Assert.Equal("300.5,1.5,0,0.5,0.25,0,0", domain.ToString());
+                Assert.Equal("295.500,Valid,0.250", new InputMeasurement {TemperatureInPreferredUnits = 295.5, DriftPerMinute = 0.25}.ToString());
             }
             finally
             {

@@ -40,6 +40,8 @@ namespace PrisaDex.Ls336.Tests
             test.Dispose();
             Assert.False(driver.Connected);
             Assert.Throws<InvalidOperationException>(() => driver.Query("KRDG? A"));
+            driver.Dispose();
+            Assert.Throws<ObjectDisposedException>(() => driver.Stop());
         }
 
         [Fact]
