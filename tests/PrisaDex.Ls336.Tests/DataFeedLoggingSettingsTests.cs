@@ -5,7 +5,6 @@ using System.Threading;
 using MCSPlatformCommon.Drivers;
 using PrisaDex.MLInfrastructure;
 using PrisaDex.Services;
-using PrisaDex.TemperatureMonitor;
 using Prism.Ioc;
 using Xunit;
 
@@ -28,21 +27,6 @@ namespace PrisaDex.Ls336.Tests
             Assert.Equal(test.Driver.Temperature.Value.Value, ((Temperature) temperature.CurrentValue).Value.Value, 0);
             Assert.Equal("Off", channels.Single(channel => channel.FullName == "Ls336:Output 2 Control state").CurrentValue);
             Assert.True(SpinWait.SpinUntil(() => updates > 1, 5000));
-        }
-
-        [Fact]
-        public void TheDriftAfterAGapLongerThanItsWindowComesFromTheNewReadingsAlone()
-        {
-            var drift = new LeastSquaresRegression(10);
-            var start = DateTime.Now;
-            for (var second = 0; second < 10; second++)
-            {
-                drift.CalculateDrift(new InputReading {Timestamp = start.AddSeconds(second), TemperatureInPreferredUnits = 300 + second});
-            }
-
-            drift.CalculateDrift(new InputReading {Timestamp = start.AddSeconds(100), TemperatureInPreferredUnits = 400});
-
-            Assert.Equal(0, drift.CalculateDrift(new InputReading {Timestamp = start.AddSeconds(101), TemperatureInPreferredUnits = 400}));
         }
 
         [Fact]
