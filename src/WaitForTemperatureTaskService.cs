@@ -46,7 +46,6 @@ namespace PrisaDex
             this.progressCallBack = progress;
 
             this.taskCompletionSource = new TaskCompletionSource<double>();
-            var task = taskCompletionSource.Task;
 
             isFirstEstimate = true;
             // The handler is subscribed after all the state it reads has been initialised.
@@ -57,7 +56,7 @@ namespace PrisaDex
             // earlier wait's token cannot cancel a later wait.
             cancellationTokenRegistration = cancellationToken.Register(Canceled);
 
-            return task;
+            return taskCompletionSource.Task;
         }
 
         #endregion
