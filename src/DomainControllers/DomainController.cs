@@ -138,8 +138,7 @@ namespace PrisaDex.DomainControllers
         {
             // destinationSetpoint is set only when a ramp starts, so before the first ramp it
             // stays at its default value.
-            double rptMax = destinationSetpoint + minimum1XDegrees;
-            return (destinationSetpoint - minimum1XDegrees) < kelvin && kelvin < rptMax;
+            return (destinationSetpoint - minimum1XDegrees) < kelvin && kelvin < destinationSetpoint + minimum1XDegrees;
         }
 
         private void Monitor_TemperatureMeasurementsUpdating(object sender, TemperatureControllerMeasurementEventArgs e)
