@@ -87,9 +87,9 @@ namespace PrisaDex.DomainControllers
 
             // Bands follow either the measured temperature or the setpoint, as set in
             // configuration.
-            var domainTest = useTemperatureReadingForDomainBoundaries ? temperatureInKelvin : setpointInKelvin;
+            var kelvin = useTemperatureReadingForDomainBoundaries ? temperatureInKelvin : setpointInKelvin;
             
-            if (DomainTable.IsOnNewDomain(domainTest, out RampRateDomain newDomain))
+            if (DomainTable.IsOnNewDomain(kelvin, out RampRateDomain newDomain))
             {
                 // Switches the ramp on at the new band's base DegreesPerMinute.
                 this.rampCommand.SetRamp(
