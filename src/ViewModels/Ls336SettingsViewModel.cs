@@ -136,7 +136,7 @@ namespace PrisaDex.ViewModels
             // A selected file that has disappeared is replaced by the built-in default.
             if (!this.ConfigurationFiles.Contains(this.SelectedConfiguration))
             {
-                this.SelectedConfiguration = "PrisaDex 336";
+                this.SelectedConfiguration = Ls336Settings.DefaultSelectedConfiguration;
             }
         }
     }
