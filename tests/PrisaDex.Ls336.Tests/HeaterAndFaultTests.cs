@@ -10,7 +10,7 @@ using Xunit;
 
 namespace PrisaDex.Ls336.Tests
 {
-    /// <summary>Heaters off, estimates and curves (J11-J13) on the simulator.</summary>
+    /// <summary>Heaters off, estimates and curves on the simulator.</summary>
     public class HeaterAndCurveTests
     {
         [Fact]
@@ -72,7 +72,7 @@ namespace PrisaDex.Ls336.Tests
         }
     }
 
-    /// <summary>Fault detection while controlling (J15), with faults set in the simulator part of the settings.</summary>
+    /// <summary>Fault detection while controlling, with faults set in the simulator part of the settings.</summary>
     public class FaultDetectionTests
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
