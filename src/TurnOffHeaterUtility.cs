@@ -29,20 +29,18 @@ namespace PrisaDex
         /// <param name="accessKeyOrOutputChannel">The access key or output channel.</param>
         public void TurnOffHeater(string accessKeyOrOutputChannel = null)
         {
-            var key = accessKeyOrOutputChannel;
             // Both a null or empty value and the active loop's own access key turn off the active
             // loop through its controller.
-            if (string.IsNullOrEmpty(key) || loopController.AccessKey == key)
+            if (string.IsNullOrEmpty(accessKeyOrOutputChannel) || loopController.AccessKey == accessKeyOrOutputChannel)
             {
                 loopController.TurnOff();
             }
             else
             {
-                var outputChannel = accessKeyOrOutputChannel;
                 // Any other value must be a valid output channel, or an exception is thrown before
                 // any command is sent.
-                outputChannelValidator.ThrowIfInvalid(outputChannel);
-                StopRampAndChangeRangeToZero(outputChannel);
+                outputChannelValidator.ThrowIfInvalid(accessKeyOrOutputChannel);
+                StopRampAndChangeRangeToZero(accessKeyOrOutputChannel);
             }
         }
 
