@@ -258,16 +258,16 @@ namespace PrisaDex
 
         private void ThrowIfInvalidSetpoint(double toSetpoint)
         {
-            double toSetpointInSi = TemperatureUnits.Kelvin.ConvertTo(preferredUnits, toSetpoint);
+            double toSetpointInPreferredUnits = TemperatureUnits.Kelvin.ConvertTo(preferredUnits, toSetpoint);
             var maximumSetpointInPreferredUnits = temperatureControllerConfiguration.Loops[key].MaximumSetpointInPreferredUnits;
             var minimumSetpointInPreferredUnits = temperatureControllerConfiguration.Loops[key].MinimumSetpointInPreferredUnits;
-            if (IsWithinRange(toSetpointInSi, minimumSetpointInPreferredUnits, maximumSetpointInPreferredUnits))
+            if (IsWithinRange(toSetpointInPreferredUnits, minimumSetpointInPreferredUnits, maximumSetpointInPreferredUnits))
             {
                 return;
             }
 
             var message = "Cannot start ramp because the setpoint " +
-                          $"({toSetpointInSi:G}{preferredUnits.GetDescription()}) is " +
+                          $"({toSetpointInPreferredUnits:G}{preferredUnits.GetDescription()}) is " +
                           $"not between {minimumSetpointInPreferredUnits:G}{preferredUnits.GetDescription()} and " +
                           $"{maximumSetpointInPreferredUnits:G}{preferredUnits.GetDescription()})";
             logger.Error(message);
