@@ -52,7 +52,7 @@ namespace PrisaDex.PrisaDex336
         {
             // OUTPUT MODE
 
-            int inputImBinary = loop.Input.Channel.ToIntegerInputChannel(optionCard);
+            int integerInputChannel = loop.Input.Channel.ToIntegerInputChannel(optionCard);
             const int TemperatureOutputMode = 1;
             const int ClosedLoopControl = 0;
 
@@ -61,7 +61,7 @@ namespace PrisaDex.PrisaDex336
                 "OUTMODE",
                 loop.Output.Channel,
                 TemperatureOutputMode,
-                inputImBinary,
+                integerInputChannel,
                 ClosedLoopControl);
         }
     }
