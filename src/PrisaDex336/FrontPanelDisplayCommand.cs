@@ -212,7 +212,7 @@ namespace PrisaDex.PrisaDex336
 			communicator.Write(command);
 		}
 
-		private void SetCustomDisplayMode(int numberOfInputs, string outputChannel)
+		private void SetCustomDisplayMode(int numberOfDisplayFields, string outputChannel)
 		{
 			var displayFieldCounts = new Dictionary<int, int>()
 			{
@@ -222,7 +222,7 @@ namespace PrisaDex.PrisaDex336
 			};
 
 			// Maps field count to layout code: 2→0, 4→1, 8→2.
-			var command = $"DISPLAY 4,{displayFieldCounts[numberOfInputs]},{outputChannel}";
+			var command = $"DISPLAY 4,{displayFieldCounts[numberOfDisplayFields]},{outputChannel}";
 			communicator.Write(command);
 		}
 
