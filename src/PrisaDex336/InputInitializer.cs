@@ -159,9 +159,9 @@ namespace PrisaDex.PrisaDex336
 			{
 				var inputName = input.InputName;
 				// Names longer than 15 characters are cut to their first 15 characters.
-				if (input.InputName.Length > 15)
+				if (input.InputName.Length > Constants.MaxInputNameLength)
 				{
-					inputName = input.InputName.Substring(0, 15);
+					inputName = input.InputName.Substring(0, Constants.MaxInputNameLength);
 				}
 				command += $"INNAME {input.Channel}," + $"\"{inputName}\"" + ";";
 			}
