@@ -230,7 +230,7 @@ namespace PrisaDex.PrisaDex336
             // Sub-queries are packed into chained command strings joined by ';', with each chained
             // string held to at most 250 characters so the instrument's command length is not
             // exceeded.
-            return ChainedQueriesGenerator.FromListOfQueries(subQueries, ';', 250);
+            return ChainedQueriesGenerator.FromListOfQueries(subQueries, ';', Constants.MaxBufferLength);
         }
 
         private IList<string> BuildQueries()
