@@ -1,4 +1,5 @@
 using PrisaDex.DomainControllers;
+using PrisaDex.PrisaDex336;
 
 namespace PrisaDex
 {
@@ -36,7 +37,7 @@ namespace PrisaDex
             var rampTime = 0.0;
             // A uniform ramp slower than 0.1 degrees per minute counts as no ramp, so only the
             // settle wait remains.
-            if (rampMode != TemperatureRampMode.Uniform || rampRateInDegreesPerMinute >= 0.1)
+            if (rampMode != TemperatureRampMode.Uniform || rampRateInDegreesPerMinute >= Constants.MinimumRampRate)
             {
                 rampTime = acceleratedRampDomainGenerator.Create(fromSetpoint, toSetpoint, rampMode, rampRateInDegreesPerMinute)
                     .EstimateRampTime(fromSetpoint, toSetpoint);
