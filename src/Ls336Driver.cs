@@ -622,7 +622,7 @@ namespace PrisaDex
         public void ReadAndApplyTemperaturePlatformConfigurations()
         {
             var ls336Settings = (Ls336Settings)Settings;
-            if (ls336Settings.SelectedConfiguration != "PrisaDex 336")
+            if (ls336Settings.SelectedConfiguration != Ls336Settings.DefaultSelectedConfiguration)
             {
                 var settings = dataService.LoadConfigurationFile(ls336Settings.SelectedConfiguration);
                 if (settings != null)

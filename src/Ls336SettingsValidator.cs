@@ -39,7 +39,7 @@ namespace PrisaDex
                 return true;
             }
 
-            if (fileName == "PrisaDex 336")
+            if (fileName == Ls336Settings.DefaultSelectedConfiguration)
             {
                 return true;
             }
