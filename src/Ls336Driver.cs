@@ -1434,8 +1434,8 @@ namespace PrisaDex
             // The lower bound is 0 K converted into preferred units, for example -273.15 when the
             // preferred units are Celsius, so "falls below" is a range check starting at absolute
             // zero.
-            var mimTemp = TemperatureUnits.K.ConvertTo(PreferredUnits, 0);
-            return await taskService.WaitUntilTemperatureFallsWithinRangeAsync(mimTemp,
+            var minTemp = TemperatureUnits.K.ConvertTo(PreferredUnits, 0);
+            return await taskService.WaitUntilTemperatureFallsWithinRangeAsync(minTemp,
                 temperatureInPreferredUnits, null, cancellationToken);
         }
 
