@@ -2311,9 +2311,9 @@ namespace PrisaDex
 
             // The field is cleared before the throw so that the same stored failure cannot be
             // reported twice, even if the caller catches and retries at once.
-            var ex = exception.Message;
+            var message = exception.Message;
             exception = null;
-            throw new InvalidOperationException(ex);
+            throw new InvalidOperationException(message);
         }
     }
 }
