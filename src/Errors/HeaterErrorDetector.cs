@@ -5,7 +5,7 @@ namespace PrisaDex.Errors
     
     /// <summary>
     /// Watches one loop, chosen by SetKey, and raises an event on every update whose heater status
-    /// is not NoError. It does not remove duplicates, so a fault that persists fires on every
+    /// is not Valid. It does not remove duplicates, so a fault that persists fires on every
     /// update.
     /// </summary>
     public class HeaterErrorDetector : IHeaterErrorDetector, IRequiresKey

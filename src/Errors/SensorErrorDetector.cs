@@ -8,7 +8,7 @@ namespace PrisaDex.Errors
 
     /// <summary>
     /// Raises SensorErrorDetected on each measurement update in which the input named by the key
-    /// reports a status other than Ok, so it fires again on every update while the fault persists.
+    /// reports a status other than Valid, so it fires again on every update while the fault persists.
     /// </summary>
     public class SensorErrorDetector : ISensorErrorDetector, IRequiresKey
     {
