@@ -622,7 +622,7 @@ namespace PrisaDex
         public void ReadAndApplyTemperaturePlatformConfigurations()
         {
             var ls336Settings = (Ls336Settings)Settings;
-            if (ls336Settings.SelectedConfiguration != "PrisaDex 336")
+            if (ls336Settings.SelectedConfiguration != Ls336Settings.DefaultSelectedConfiguration)
             {
                 var settings = dataService.LoadConfigurationFile(ls336Settings.SelectedConfiguration);
                 if (settings != null)
@@ -1434,8 +1434,8 @@ namespace PrisaDex
             // The lower bound is 0 K converted into preferred units, for example -273.15 when the
             // preferred units are Celsius, so "falls below" is a range check starting at absolute
             // zero.
-            var mimTemp = TemperatureUnits.K.ConvertTo(PreferredUnits, 0);
-            return await taskService.WaitUntilTemperatureFallsWithinRangeAsync(mimTemp,
+            var minTemp = TemperatureUnits.K.ConvertTo(PreferredUnits, 0);
+            return await taskService.WaitUntilTemperatureFallsWithinRangeAsync(minTemp,
                 temperatureInPreferredUnits, null, cancellationToken);
         }
 
@@ -2311,9 +2311,9 @@ namespace PrisaDex
 
             // The field is cleared before the throw so that the same stored failure cannot be
             // reported twice, even if the caller catches and retries at once.
-            var ex = exception.Message;
+            var message = exception.Message;
             exception = null;
-            throw new InvalidOperationException(ex);
+            throw new InvalidOperationException(message);
         }
     }
 }
