@@ -164,7 +164,7 @@ namespace PrisaDex
             }
 
             var inputMeasurement = e.TemperatureControllerMeasurement.GetInputMeasurement(inputToDetectSettle);
-            // Readings without Ok status are skipped entirely, so they neither settle nor trigger
+            // Readings without Valid status are skipped entirely, so they neither settle nor trigger
             // the timeout.
             if (inputMeasurement.Status != TemperatureSensorStatus.Valid)
             {
