@@ -174,19 +174,6 @@ namespace PrisaDex
             // them through this property.
             driver.Settings = settings;
 
-            // Keep references to the created objects alive
-            System.Diagnostics.Trace.Assert(logger == null || logger!=null,"Force keep-alive");
-            System.Diagnostics.Trace.Assert(instrumentLogger==null||instrumentLogger!=null,"Force keep-alive");
-            System.Diagnostics.Trace.Assert(temperatureLogger==null||temperatureLogger!=null,"Force keep-alive");
-            System.Diagnostics.Trace.Assert(temperatureExclusiveLogger!=null,"Force keep-alive");
-            System.Diagnostics.Trace.Assert(temperatureControlResultLogger==null||temperatureControlResultLogger!=null,"Force keep-alive");
-            System.Diagnostics.Trace.Assert(parentLoggerFacade!=null,"Force keep-alive");
-            System.Diagnostics.Trace.Assert(goToTemperatureResultLogger!=null,"Force keep-alive");
-            System.Diagnostics.Trace.Assert(timestamp!=null,"Force keep-alive");
-            System.Diagnostics.Trace.Assert(communicatorToUse!=null,"Force keep-alive");
-            System.Diagnostics.Trace.Assert(optionCardEnum.ToString()!=null,"Force keep-alive");
-            System.Diagnostics.Trace.Assert(driver!=null,"Force keep-alive");
-
             return driver;
         }
 
