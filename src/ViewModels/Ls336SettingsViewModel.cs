@@ -100,7 +100,7 @@ namespace PrisaDex.ViewModels
                 // The built-in "PrisaDex 336" entry is always first and is also the fallback
                 // selection.
                 var list = new List<string> {
-                    "PrisaDex 336"
+                    Ls336Settings.DefaultSelectedConfiguration
                 };
 
                 // The list is rebuilt on every get, so each read reflects the files currently
